@@ -1,0 +1,84 @@
+using System;
+using System.Drawing;
+
+namespace Jalbeno.WCF.AttachmentService.Implementations
+{
+    public class Thumbnail
+    {
+        public Thumbnail()
+        {
+        }
+
+        public bool AbortThumbnailGeneration()
+        {
+            return false;
+        }
+
+        public Image GetThumbnail(String strFilename, int nScalePercentage)
+        {
+            Image imgFullSize = Image.FromFile(strFilename);
+            Image Result = GetThumbnail(imgFullSize, nScalePercentage);
+            imgFullSize.Dispose();
+            return Result;
+        }
+
+        public Image GetThumbnail(String strFilename, int nWidth, int nHeight)
+        {
+            Image imgFullSize = Image.FromFile(strFilename);
+            Image Result = GetThumbnail(imgFullSize, nWidth, nHeight);
+            imgFullSize.Dispose();
+            return Result;
+        }
+
+        public Image GetThumbnail(Image imgFullSize, int nScalePercentage)
+        {
+            if ((nScalePercentage < 1) || (nScalePercentage > 99))
+            {
+                throw new ArgumentException("Scale percentage must be between 1 and 99");
+            }
+            int nWidth = imgFullSize.Width, nHeight = imgFullSize.Height;
+            nWidth = (int)(nWidth * (nScalePercentage / 100.0));
+            nHeight = (int)(nHeight * (nScalePercentage / 100.0));
+            return GetThumbnail(imgFullSize, nWidth, nHeight);
+        }
+
+        public Image GetThumbnail(Image imgFullSize, int nWidth, int nHeight)
+        {
+            // the image may contain orientatikn exif data.
+            // need to correct the image before using it.
+            ImageTools.ExifRotate(imgFullSize);
+
+            Image.GetThumbnailImageAbort myCallback = new Image.GetThumbnailImageAbort(AbortThumbnailGeneration);
+            return imgFullSize.GetThumbnailImage(nWidth, nHeight, myCallback, IntPtr.Zero);
+        }
+
+        public Image GetThumbnail(String strFilename, int nPixelSize, bool bPortrait)
+        {
+            Image imgFullSize = Image.FromFile(strFilename);
+            Image Result = GetThumbnail(imgFullSize, nPixelSize, bPortrait);
+            imgFullSize.Dispose();
+            return Result;
+        }
+
+        public Image GetThumbnail(Image imgFullSize, int nPixelSize, bool bPortrait)
+        {
+            //We need to determine what the correct scale percentage is
+            int nWidth = imgFullSize.Width, nHeight = imgFullSize.Height;
+            int nScale = 0;
+
+            if (bPortrait)
+            {
+                nScale = (int)(nPixelSize * 100.0 / nHeight);
+                nWidth = (int)(nWidth * (nScale / 100.0));
+                nHeight = nPixelSize;
+            }
+            else
+            {
+                nScale = (int)(nPixelSize * 100.0 / nWidth);
+                nHeight = (int)(nHeight * (nScale / 100.0));
+                nWidth = nPixelSize;
+            }
+            return GetThumbnail(imgFullSize, nWidth, nHeight);
+        }
+    }
+}
