@@ -26,7 +26,7 @@ namespace Jalbeno.WCF.Common
         /// <param name="config">The config.</param>
         /// <param name="settings">The settings.</param>
         /// <param name="messageEncoding">If not set, service settings will be used instead.</param>
-        public static void ConfigureServiceForHttp<T>(ServiceConfiguration config, Settings settings, WSMessageEncoding? messageEncoding = null)
+        public static void ConfigureServiceForHttp<T>(this ServiceConfiguration config, Settings settings, WSMessageEncoding? messageEncoding = null)
         {
              
             var isSecureChannel = settings.EnableTLS;

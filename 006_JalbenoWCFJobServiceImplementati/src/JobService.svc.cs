@@ -259,7 +259,7 @@ namespace Jalbeno.WCF.JobService.Implementations
 
 		public static void Configure(ServiceConfiguration config)
 		{
-			Configuration.ConfigureServiceForHttp<IJobService>(config, Jalbeno.WCF.Common.Properties.Settings.Default);
+			Jalbeno.WCF.Common.Configuration.ConfigureServiceForHttp<IJobService>(config, Jalbeno.WCF.Common.Properties.Settings.Default);
 		}
 	}
 }

@@ -1,0 +1,8 @@
+namespace Jalbeno.Framework.Tools.ts_FileTools
+{
+    public enum FileFormat
+    {
+        WordDotx,
+        Html
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalbeno.DataClasses.Dispo
+{
+    public partial class ts_DataActivity : ts_DataClass
+    {
+        public int ActivityId { get; set; }
+    }
+}

@@ -1,0 +1,52 @@
+-- Schema of the back end's database (PostgreSQL). One table per data class: the table is the class name in
+-- lower case, its columns the class's properties in lower case (see DataMapping in 011_JalbenoDataClasses).
+
+-- The identifier of this database, sent by clients in the JalbenoDatabaseIdentifier header.
+CREATE TABLE ts_databaseidentifier (
+    identifier text NOT NULL
+);
+INSERT INTO ts_databaseidentifier (identifier) VALUES (gen_random_uuid()::text);
+
+-- Users and groups of users (isgroup); password is the SHA-256 hash of the password in hex.
+CREATE TABLE ts_datauser (
+    userid serial PRIMARY KEY,
+    loginname text NOT NULL UNIQUE,
+    password text,
+    isgroup boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE ts_datausermembership (
+    usermembershipid serial PRIMARY KEY,
+    userid integer NOT NULL REFERENCES ts_datauser,
+    groupid integer NOT NULL REFERENCES ts_datauser
+);
+
+CREATE TABLE ts_dataownergroup (
+    ownergroupid serial PRIMARY KEY,
+    name text NOT NULL
+);
+
+CREATE TABLE ts_datapermission (
+    permissionid serial PRIMARY KEY,
+    userid integer NOT NULL REFERENCES ts_datauser,
+    ownergroupid integer NOT NULL REFERENCES ts_dataownergroup,
+    permissionarea integer NOT NULL,
+    haswritepermission integer NOT NULL DEFAULT 0,
+    isinherited boolean NOT NULL DEFAULT false,
+    options text
+);
+
+CREATE TABLE ts_datasetting (
+    settingid serial PRIMARY KEY,
+    module text NOT NULL,
+    item text NOT NULL,
+    owner text NOT NULL,
+    value text
+);
+
+CREATE TABLE ts_dataseason (
+    seasonid serial PRIMARY KEY,
+    name text NOT NULL,
+    start timestamp NOT NULL,
+    ende timestamp NOT NULL
+);
