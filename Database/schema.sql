@@ -50,3 +50,28 @@ CREATE TABLE ts_dataseason (
     start timestamp NOT NULL,
     ende timestamp NOT NULL
 );
+
+-- Data classes several parts use; each part adds the columns it needs.
+CREATE TABLE ts_dataactivity (
+    activityid serial PRIMARY KEY
+);
+
+CREATE TABLE ts_datalocation (
+    locationid serial PRIMARY KEY
+);
+
+CREATE TABLE ts_dataproduction (
+    productionid serial PRIMARY KEY
+);
+
+CREATE TABLE ts_dataperson (
+    personid serial PRIMARY KEY
+);
+
+CREATE TABLE ts_datadutyrosterperiod (
+    dutyrosterperiodid serial PRIMARY KEY
+);
+
+CREATE TABLE ts_dataresourceobject (
+    resourceobjectid serial PRIMARY KEY
+);
