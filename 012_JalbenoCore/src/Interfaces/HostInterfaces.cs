@@ -75,16 +75,3 @@ namespace Jalbeno.Core.Services
     public delegate void FileOperationHandler(string fileName);
 }
 
-namespace Jalbeno.Dispo.ActivityRequests
-{
-    public interface IActivityRequestNotifyingService
-    {
-        OperationResult NotifyPlaningManager(ts_DataActivity activity);
-        OperationResult NotifyRequester(ts_DataActivity activity);
-        ActivityRequestSettings ActivityRequestSettings { get; }
-    }
-
-    public class ActivityRequestSettings
-    {
-    }
-}
