@@ -28,7 +28,8 @@ namespace Jalbeno.DataClasses.Security
             Certificate = 7,
             DispoObject = 8,
             Attachments = 9,
-            Role = 10
+            Role = 10,
+            Travel = 11
         }
 
         public int PermissionId { get; set; }
