@@ -316,7 +316,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 DutyRosterPeriodStatusId = dutyRosterPeriodStatusAttachment.DutyRosterPeriodId,
                 Name = attachment.AttachmentName
             };
-            result.DutyRosterPeriodStatusAttachmentId = dutyRosterPeriodStatusAttachment.AttachmentId ?? -1;
+            result.DutyRosterPeriodStatusAttachmentId = dutyRosterPeriodStatusAttachment.DutyRosterPeriodId;
 
             result.CreatedOn = Jalbeno.Framework.Tools.ts_DateTime.Min(attachment.CreateAt, dutyRosterPeriodStatusAttachment.CreateAt);
             result.LastModifiedOn = Jalbeno.Framework.Tools.ts_DateTime.Max(attachment.LastModified, dutyRosterPeriodStatusAttachment.LastModified);

@@ -3,8 +3,36 @@
 
 namespace Jalbeno.Core.Settings
 {
-    public interface ISettingsService { }
-    public class SettingsService : ISettingsService { }
+    using System;
+    using System.Configuration;
+    using System.IO;
+    using System.Web.Hosting;
+
+    public interface ISettingsService
+    {
+        /// <summary>
+        /// The folder under which the attachment services store their files.
+        /// </summary>
+        string AttachmentStorageRoot { get; }
+    }
+
+    public class SettingsService : ISettingsService
+    {
+        /// <summary>
+        /// The setting AttachmentStorageRoot of the web folder's Config/settings.attachmentservice.config; a
+        /// relative path is relative to the web folder.
+        /// </summary>
+        public string AttachmentStorageRoot
+        {
+            get
+            {
+                var webDir = HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory;
+                var fileMap = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(webDir, "Config", "settings.attachmentservice.config") };
+                var settings = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None).AppSettings.Settings;
+                return Path.Combine(webDir, settings["AttachmentStorageRoot"].Value);
+            }
+        }
+    }
 }
 
 namespace Jalbeno.Core
