@@ -1,0 +1,122 @@
+using Jalbeno.WCF.AttachmentService.Contracts.ServiceContracts;
+using Xunit;
+
+namespace Jalbeno.Tests
+{
+    /// <summary>
+    /// Each attachment service through the Host and a WCF client: a signed-in user with the rights the service
+    /// asks for adds, lists, reads, updates, replaces and deletes attachments of a parent the test inserted.
+    /// </summary>
+    [Collection("Host")]
+    public class AttachmentServiceTests
+    {
+        private readonly HostFixture m_host;
+
+        public AttachmentServiceTests(HostFixture host)
+        {
+            m_host = host;
+        }
+
+        /// <summary>
+        /// A new row of the table with its defaults and the given values; returns its key.
+        /// </summary>
+        public static int NewRow(HostFixture host, string table, object values = null) =>
+            values == null ? host.Db.Scalar<int>($"INSERT INTO {table} DEFAULT VALUES RETURNING *")
+                : host.Db.Insert(table, values);
+
+        /// <summary>
+        /// A new owner group on whose data of the area the user gets the right (2 read and write, 1 read only).
+        /// </summary>
+        public static int NewOwnerGroup(HostFixture host, int userId, int area, int right = 2, int optionsFlag = 0)
+        {
+            var ownerGroupId = host.Db.Insert("ts_dataownergroup", new { name = "Group " + System.Guid.NewGuid() });
+            host.Db.Insert("ts_datapermission", new { userid = userId, ownergroupid = ownerGroupId, permissionarea = area, haswritepermission = right, optionsflag = optionsFlag });
+            return ownerGroupId;
+        }
+
+        private AttachmentClient<T> Client<T>(string kind, out int userId)
+        {
+            var user = m_host.CreateUser();
+            userId = user.UserId;
+            return new AttachmentClient<T>(m_host, kind, user.Token);
+        }
+
+        [Fact]
+        public void Activity() => Client<IActivityAttachmentService>("Activity", out _).RunFlow(NewRow(m_host, "ts_dataactivity"));
+
+        [Fact]
+        public void ContractDocument()
+        {
+            var client = Client<IContractDocumentAttachmentService>("ContractDocument", out var userId);
+            var contractId = NewRow(m_host, "ts_datacontract", new { ownergroupid = NewOwnerGroup(m_host, userId, 3) });
+            client.RunFlow(NewRow(m_host, "ts_datacontractconfirmation", new { contractid = contractId }));
+        }
+
+        [Fact]
+        public void DutyRosterPeriodStatus() =>
+            Client<IDutyRosterPeriodStatusAttachmentService>("DutyRosterPeriodStatus", out _)
+                .RunFlow(NewRow(m_host, "ts_datadutyrosterperiod"), NewRow(m_host, "ts_datadutyrosterperiod"));
+
+        [Fact]
+        public void MeasureParticipation() => Client<IMeasureParticipationAttachmentService>("MeasureParticipation", out _).RunFlow(NewRow(m_host, "ts_datameasureparticipation"));
+
+        [Fact]
+        public void MeasureType() => Client<IMeasureTypeAttachmentService>("MeasureType", out _).RunFlow(NewRow(m_host, "ts_datameasuretype"));
+
+        [Fact]
+        public void Order()
+        {
+            var client = Client<IOrderAttachmentService>("Order", out var userId);
+            var costCenterId = NewRow(m_host, "ts_datacostcenter");
+            m_host.Db.Insert("ts_datacostcenterownergroup", new { costcenterid = costCenterId, ownergroupid = NewOwnerGroup(m_host, userId, 4) });
+            client.RunFlow(NewRow(m_host, "ts_dataorder", new { costcenterid = costCenterId }));
+
+            // The owner of an order's cash fund may work with its attachments too.
+            var cashFundId = NewRow(m_host, "ts_datacashfund", new { owneruserid = userId });
+            client.Add(NewRow(m_host, "ts_dataorder", new { cashfundid = cashFundId }), "fund.txt", new byte[] { 1 });
+        }
+
+        [Fact]
+        public void Production()
+        {
+            var client = Client<IProductionAttachmentService>("Production", out var userId);
+            var ownerGroupId = NewOwnerGroup(m_host, userId, 6);
+            int productionId = NewRow(m_host, "ts_dataproduction", new { ownergroupid = ownerGroupId }), otherId = NewRow(m_host, "ts_dataproduction");
+            client.RunFlow(productionId, null, ("OwnerId", ownerGroupId));
+
+            var first = client.Id(client.Add(productionId, "a.txt", new byte[] { 1 }, ("OwnerId", ownerGroupId)));
+            var second = client.Id(client.Add(otherId, "b.txt", new byte[] { 2 }, ("OwnerId", ownerGroupId)));
+            var both = (System.Array)AttachmentClient<object>.Get(client.Ok("GetProductionsAttachments", ("ProductionIds", new[] { productionId, otherId })), "ProductionAttachments");
+            Assert.Equal(new[] { first, second }, new[] { client.Id(both.GetValue(0)), client.Id(both.GetValue(1)) });
+
+            // A link may only go to an owner group the user may write to.
+            var readOnlyGroupId = NewOwnerGroup(m_host, userId, 6, 1);
+            var response = client.Call("AddProductionAttachment", ("ProductionId", productionId), ("FileName", "c.txt"),
+                ("Stream", new System.IO.MemoryStream(new byte[1])), ("OwnerId", readOnlyGroupId));
+            Assert.StartsWith("AddAttachment Failed Permission denied to create attachment links for owner", (string)AttachmentClient<object>.Get(response, "Message"));
+        }
+
+        [Fact]
+        public void RoleJobStep()
+        {
+            var client = Client<IRoleJobStepAttachmentService>("RoleJobStep", out var userId);
+            var roleId = NewRow(m_host, "ts_datarole", new { ownergroupid = NewOwnerGroup(m_host, userId, 10, 2, 2) });
+            var categoryId = NewRow(m_host, "ts_datarolejobstepcategory", new { ispreparationorscenestep = 1 });
+            client.RunFlow(NewRow(m_host, "ts_datarolejobstep", new { roleid = roleId, rolejobstepcategoryid = categoryId }));
+        }
+
+        [Fact]
+        public void Stage() => Client<IStageAttachmentService>("Stage", out _).RunFlow(NewRow(m_host, "ts_datalocation"));
+
+        [Fact]
+        public void Tour() => Client<ITourAttachmentService>("Tour", out _).RunFlow(NewRow(m_host, "ts_datatour"));
+
+        [Fact]
+        public void TravelStep()
+        {
+            var client = Client<ITravelStepAttachmentService>("TravelStep", out var userId);
+            var travelId = NewRow(m_host, "ts_datatravel", new { ownergroupid = NewOwnerGroup(m_host, userId, 11) });
+            client.RunFlow(NewRow(m_host, "ts_datatravelstep", new { travelid = travelId }));
+        }
+    }
+}
