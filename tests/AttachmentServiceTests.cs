@@ -1,3 +1,5 @@
+using System.Linq;
+using Jalbeno.WCF.AttachmentService.Contracts.DataContracts;
 using Jalbeno.WCF.AttachmentService.Contracts.ServiceContracts;
 using Xunit;
 
@@ -118,5 +120,81 @@ namespace Jalbeno.Tests
             var travelId = NewRow(m_host, "ts_datatravel", new { ownergroupid = NewOwnerGroup(m_host, userId, 11) });
             client.RunFlow(NewRow(m_host, "ts_datatravelstep", new { travelid = travelId }));
         }
+        [Fact]
+        public void Person()
+        {
+            var client = Client<IPersonAttachmentService>("Person", out var userId);
+            var ownerGroupId = NewOwnerGroup(m_host, userId, 5);
+            int personId = NewRow(m_host, "ts_dataperson", new { besitzergruppeid = ownerGroupId }), otherId = NewRow(m_host, "ts_dataperson");
+            client.RunFlow(personId, null, ("OwnerId", ownerGroupId));
+
+            var photo = client.Add(personId, "photo.png", AttachmentRuleTests.Png(60, 30), ("OwnerId", ownerGroupId));
+            client.Add(otherId, "other.txt", new byte[] { 1 }, ("OwnerId", ownerGroupId));
+            AttachmentClient<object>.Set(photo, "PictureUsage", SpecialPictureUsage.Photo);
+            client.Ok("UpdatePersonAttachment", ("PersonAttachment", photo));
+            var photos = AttachmentClient<object>.Get(client.Ok("GetPersonAttachments", ("PersonId", personId), ("SpecialPictureUsage", (SpecialPictureUsage?)SpecialPictureUsage.Photo)), "PersonAttachments");
+            Assert.Equal(new[] { client.Id(photo) }, ((object[])photos).Select(client.Id));
+            var all = AttachmentClient<object>.Get(client.Ok("GetPersonsAttachments", ("PersonIds", new[] { personId, otherId })), "PersonAttachments");
+            Assert.Equal(2, ((object[])all).Length);
+            Assert.Equal(15, AttachmentRuleTests.Thumbnail(client, "GetPersonAttachmentThumbnailData", client.Id(photo), 30, false).Height);
+        }
+
+        [Fact]
+        public void Resource()
+        {
+            var client = Client<IResourceAttachmentService>("Resource", out var userId);
+            client.RunFlow(NewRow(m_host, "ts_dataresource", new { ownerid = NewOwnerGroup(m_host, userId, 7) }));
+        }
+
+        [Fact]
+        public void ResourceContainer()
+        {
+            var client = Client<IResourceContainerAttachmentService>("ResourceContainer", out var userId);
+            var containerId = NewRow(m_host, "ts_dataresourcecontainer", new { ownergroupid = NewOwnerGroup(m_host, userId, 8) });
+            client.RunFlow(containerId);
+
+            var image = client.Id(client.Add(containerId, "image.png", AttachmentRuleTests.Png(40, 80)));
+            Assert.Equal(10, AttachmentRuleTests.Thumbnail(client, "GetResourceContainerAttachmentThumbnailData", image, 20, true).Width);
+        }
+
+        private int NewResourceObject<T>(string kind, out AttachmentClient<T> client)
+        {
+            client = Client<T>(kind, out var userId);
+            var resourceId = NewRow(m_host, "ts_dataresource", new { ownerid = NewOwnerGroup(m_host, userId, 9) });
+            return NewRow(m_host, "ts_dataresourceobject", new { resourceid = resourceId });
+        }
+
+        [Fact]
+        public void ResourceObject()
+        {
+            int first = NewResourceObject<IResourceObjectAttachmentService>("ResourceObject", out var client), second = NewRow(m_host, "ts_dataresourceobject");
+            client.RunFlow(first);
+
+            var added = client.Id(client.Add(first, "a.txt", new byte[] { 1 }));
+            var both = AttachmentClient<object>.Get(client.Ok("GetResourceObjectsAttachments", ("ResourceObjectIds", new[] { first, second })), "ResourceObjectAttachments");
+            Assert.Equal(new[] { added }, ((object[])both).Select(client.Id));
+        }
+
+        [Fact]
+        public void Instrument()
+        {
+            var instrumentId = NewResourceObject<IInstrumentAttachmentService>("Instrument", out var client);
+            client.RunFlow(instrumentId);
+            Assert.True(AttachmentRuleTests.IsStored(m_host, "InstrumentAttachments", client.Id(client.Add(instrumentId, "a.pdf", new byte[] { 1 }))));
+        }
+
+        [Fact]
+        public void Score()
+        {
+            var scoreId = NewResourceObject<IScoreAttachmentService>("Score", out var client);
+            client.RunFlow(scoreId);
+            var score = client.Add(scoreId, "score.pdf", new byte[] { 1 });
+            Assert.Equal(AttachmentFileType.Document, AttachmentClient<object>.Get(score, "FileType"));
+            Assert.True(AttachmentRuleTests.IsStored(m_host, "ScoreAttachments", client.Id(score)));
+            Assert.Equal("Not supported.", AttachmentClient<object>.Get(client.Call("GetScoresAttachments"), "Message"));
+        }
+
+        [Fact]
+        public void Template() => Client<ITemplateAttachmentService>("Template", out _).RunFlow(NewRow(m_host, "ts_datatemplate"), NewRow(m_host, "ts_datatemplate"));
     }
 }
