@@ -75,3 +75,14 @@ CREATE TABLE ts_datadutyrosterperiod (
 CREATE TABLE ts_dataresourceobject (
     resourceobjectid serial PRIMARY KEY
 );
+
+-- JobService
+CREATE TABLE ts_datajob (
+    jobid serial PRIMARY KEY,
+    name text,
+    description text,
+    jobtypeid integer NOT NULL,
+    jobsettings text,
+    triggersettings text,
+    isactive boolean NOT NULL DEFAULT false
+);
