@@ -167,6 +167,8 @@ namespace Jalbeno.WCF.JobService.Implementations
 				return;
 			}
 
+			// The job is scheduled under a name that holds its job type, which may change here.
+			string scheduledJobName = GetJobName(job);
 			job.Name = jobDetails.Name;
 			job.Description = jobDetails.Description;
 			job.JobTypeId = jobDetails.JobTypeId;
@@ -178,7 +180,7 @@ namespace Jalbeno.WCF.JobService.Implementations
 			m_schedulerServiceProxy.Use(s =>
 			{
                 string jobName = GetJobName(job);
-                s.DeleteJob(jobName);
+                s.DeleteJob(scheduledJobName);
                 if (job.IsActive)
                 {
 					ScheduleJob(s, job, jobName);
