@@ -75,3 +75,172 @@ CREATE TABLE ts_datadutyrosterperiod (
 CREATE TABLE ts_dataresourceobject (
     resourceobjectid serial PRIMARY KEY
 );
+
+-- DepartmentScheduleService (part 004): departments with work areas, contracts and their work areas over time,
+-- persons' qualifications and communication entries, activities with roles and casts, cast statuses, formulas.
+ALTER TABLE ts_dataownergroup ADD COLUMN modul integer NOT NULL DEFAULT 0;
+
+CREATE TABLE ts_datadepartment (
+    departmentid serial PRIMARY KEY,
+    name text NOT NULL,
+    ownergroupid integer NOT NULL REFERENCES ts_dataownergroup,
+    isinactive boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE ts_dataworkarea (
+    workareaid serial PRIMARY KEY,
+    name text NOT NULL,
+    sort integer NOT NULL DEFAULT 0,
+    departmentid integer NOT NULL REFERENCES ts_datadepartment
+);
+
+ALTER TABLE ts_dataperson ADD COLUMN firstname text, ADD COLUMN firstnamecode text, ADD COLUMN keyname text,
+    ADD COLUMN lastname text;
+
+CREATE TABLE ts_datacommunicationtype (
+    communicationtypeid serial PRIMARY KEY,
+    name text NOT NULL,
+    medium integer NOT NULL
+);
+
+CREATE TABLE ts_datacommunicationentry (
+    communicationentryid serial PRIMARY KEY,
+    personid integer NOT NULL REFERENCES ts_dataperson,
+    communicationtypeid integer NOT NULL REFERENCES ts_datacommunicationtype,
+    datavalue text
+);
+
+CREATE TABLE ts_datacontracttype (
+    contracttypeid serial PRIMARY KEY,
+    name text NOT NULL,
+    contracttypescategory integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ts_datacontract (
+    contractid serial PRIMARY KEY,
+    personid integer NOT NULL REFERENCES ts_dataperson,
+    contracttypeid integer NOT NULL REFERENCES ts_datacontracttype,
+    start timestamp NOT NULL,
+    "end" timestamp NOT NULL
+);
+
+CREATE TABLE ts_datacontractdepartment (
+    contractdepartmentid serial PRIMARY KEY,
+    contractid integer NOT NULL REFERENCES ts_datacontract,
+    workareaid integer NOT NULL REFERENCES ts_dataworkarea,
+    sortkey integer NOT NULL DEFAULT 0,
+    start timestamp NOT NULL,
+    "end" timestamp NOT NULL
+);
+
+CREATE TABLE ts_dataqualification (
+    qualificationid serial PRIMARY KEY,
+    name text NOT NULL
+);
+
+-- A qualification of a person; with a contractid, one the person is employed for under that contract.
+CREATE TABLE ts_datapersonqualification (
+    personqualificationid serial PRIMARY KEY,
+    personid integer NOT NULL REFERENCES ts_dataperson,
+    qualificationid integer NOT NULL REFERENCES ts_dataqualification,
+    contractid integer REFERENCES ts_datacontract
+);
+
+CREATE TABLE ts_dataaztypen (
+    shifttypeid serial PRIMARY KEY,
+    name text NOT NULL,
+    code text,
+    sort integer NOT NULL DEFAULT 0,
+    backcolor integer NOT NULL DEFAULT 0,
+    blockbackcolor integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE ts_datapersstatus (
+    persstatusid serial PRIMARY KEY,
+    personid integer NOT NULL REFERENCES ts_dataperson,
+    startdatedatetime timestamp NOT NULL,
+    enddatedatetime timestamp NOT NULL,
+    starttime timestamp,
+    endtime timestamp,
+    summary text,
+    statusstatus integer NOT NULL DEFAULT 0,
+    shifttypeid integer NOT NULL REFERENCES ts_dataaztypen
+);
+
+CREATE TABLE ts_dataactivitytype (
+    activitytypeid serial PRIMARY KEY,
+    name text NOT NULL,
+    shortname text
+);
+
+CREATE TABLE ts_dataactivitystatus (
+    activitystatusid serial PRIMARY KEY,
+    name text NOT NULL,
+    status integer NOT NULL DEFAULT 0
+);
+
+ALTER TABLE ts_dataproduction ADD COLUMN title text, ADD COLUMN ismultipart boolean NOT NULL DEFAULT false;
+ALTER TABLE ts_datalocation ADD COLUMN name text, ADD COLUMN shortname text, ADD COLUMN sort integer NOT NULL DEFAULT 0;
+ALTER TABLE ts_dataactivity ADD COLUMN date timestamp, ADD COLUMN start timestamp, ADD COLUMN "end" timestamp,
+    ADD COLUMN title text, ADD COLUMN locationid integer REFERENCES ts_datalocation,
+    ADD COLUMN productionid integer REFERENCES ts_dataproduction, ADD COLUMN seasonid integer REFERENCES ts_dataseason,
+    ADD COLUMN activitytypeid integer REFERENCES ts_dataactivitytype,
+    ADD COLUMN activitystatusid integer REFERENCES ts_dataactivitystatus;
+
+-- Shifts an activity counts for a department (one when there is no row).
+CREATE TABLE ts_dataactivitydepartmentinformation (
+    activitydepartmentinformationid serial PRIMARY KEY,
+    activityid integer NOT NULL REFERENCES ts_dataactivity,
+    departmentid integer NOT NULL REFERENCES ts_datadepartment,
+    shiftcount double precision NOT NULL
+);
+
+-- Roles of a production for a module (modul: 1 Perso, 2 Chor), played by a work area; no season: every season.
+CREATE TABLE ts_datarole (
+    roleid serial PRIMARY KEY,
+    name text NOT NULL,
+    productionid integer NOT NULL REFERENCES ts_dataproduction,
+    seasonid integer REFERENCES ts_dataseason,
+    modul integer NOT NULL,
+    workareaid integer REFERENCES ts_dataworkarea
+);
+
+-- The qualifications a role needs.
+CREATE TABLE ts_datarolequalification (
+    roleid integer NOT NULL REFERENCES ts_datarole,
+    qualificationid integer NOT NULL REFERENCES ts_dataqualification,
+    PRIMARY KEY (roleid, qualificationid)
+);
+
+-- caststatus: 0 Free, 1 NotCast, 2 SureCast; forecolor: ARGB.
+CREATE TABLE ts_datacaststatus (
+    caststatusid serial PRIMARY KEY,
+    name text NOT NULL,
+    nameshort text,
+    sort integer NOT NULL DEFAULT 0,
+    forecolor integer NOT NULL DEFAULT 0,
+    caststatus integer NOT NULL
+);
+
+CREATE TABLE ts_datacast (
+    castid serial PRIMARY KEY,
+    activityid integer NOT NULL REFERENCES ts_dataactivity,
+    roleid integer NOT NULL REFERENCES ts_datarole,
+    personid integer NOT NULL REFERENCES ts_dataperson,
+    contractid integer REFERENCES ts_datacontract,
+    caststatusid integer NOT NULL REFERENCES ts_datacaststatus,
+    iscanceled boolean NOT NULL DEFAULT false,
+    iscover boolean NOT NULL DEFAULT false,
+    creditablevalue double precision,
+    changedbyuserid integer REFERENCES ts_datauser
+);
+
+-- Formulas of a department (isweb: those for the web client); formulaparameter: the most casts shown normal.
+CREATE TABLE ts_dataformulaconfiguration (
+    formulaconfigurationid serial PRIMARY KEY,
+    departmentid integer NOT NULL REFERENCES ts_datadepartment,
+    name text NOT NULL,
+    code text,
+    formulaparameter text,
+    isweb boolean NOT NULL DEFAULT false
+);
