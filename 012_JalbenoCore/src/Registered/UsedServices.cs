@@ -9,8 +9,28 @@ namespace Jalbeno.Core.Settings
 
 namespace Jalbeno.Core
 {
-    public interface IColorService { }
-    public class ColorService : IColorService { }
+    using System;
+    using System.Drawing;
+
+    public interface IColorService
+    {
+        /// <summary>
+        /// The background colour (ARGB) of a day in a schedule.
+        /// </summary>
+        int GetDayBackColor(DateTime day);
+    }
+
+    /// <summary>
+    /// Weekend days are grey, the others white.
+    /// </summary>
+    public class ColorService : IColorService
+    {
+        public int GetDayBackColor(DateTime day)
+        {
+            var isWeekend = day.DayOfWeek == DayOfWeek.Saturday || day.DayOfWeek == DayOfWeek.Sunday;
+            return (isWeekend ? Color.LightGray : Color.White).ToArgb();
+        }
+    }
 }
 
 namespace Jalbeno.Core.Interfaces
@@ -27,14 +47,84 @@ namespace Jalbeno.Core.Plan
 
 namespace Jalbeno.Disposition
 {
-    public interface ICastService { }
-    public class CastService : ICastService { }
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using Jalbeno.DataClasses;
+    using Jalbeno.DataClasses.Dispo;
+    using Jalbeno.DataClasses.Global;
+    using Jalbeno.DataClasses.Perso;
 
-    public interface IActivityDepartmentInformationService { }
-    public class ActivityDepartmentInformationService : IActivityDepartmentInformationService { }
+    public interface ICastService
+    {
+        ts_DataCastStatus GetOrchestraCastStatusForScheduler();
+        ts_DataCastStatus GetOrchestraCastStatusForRestrictedScheduler();
+    }
 
-    public interface IDepartmentScheduleService { }
-    public class DepartmentScheduleService : IDepartmentScheduleService { }
+    /// <summary>
+    /// A scheduler with full rights casts for sure: the first cast status (by Sort) of type SureCast. One with
+    /// restricted rights, who schedules through a duty roster, casts not yet for sure: the first of type NotCast.
+    /// </summary>
+    public class CastService : ICastService
+    {
+        public ts_DataCastStatus GetOrchestraCastStatusForScheduler() => GetFirstCastStatus(ts_DataCastStatus.CastStatusTyp.SureCast);
+
+        public ts_DataCastStatus GetOrchestraCastStatusForRestrictedScheduler() => GetFirstCastStatus(ts_DataCastStatus.CastStatusTyp.NotCast);
+
+        private static ts_DataCastStatus GetFirstCastStatus(ts_DataCastStatus.CastStatusTyp type)
+        {
+            return ts_evt.DataCache.GetMasterDataList<ts_DataCastStatus_C, ts_DataCastStatus>()
+                .OrderBy(s => s.Sort)
+                .First(s => s.CastStatus == type);
+        }
+    }
+
+    public interface IActivityDepartmentInformationService
+    {
+        double GetShiftCount(ts_DataActivity activity, ts_DataDepartment department);
+    }
+
+    public class ActivityDepartmentInformationService : IActivityDepartmentInformationService
+    {
+        /// <summary>
+        /// The shifts stored for the activity and the department; one when none are stored.
+        /// </summary>
+        public double GetShiftCount(ts_DataActivity activity, ts_DataDepartment department)
+        {
+            return DataMapping.Load<ts_DataActivityDepartmentInformation>(ts_evt.aktConnection,
+                    "activityid = @p0 AND departmentid = @p1", activity.ActivityId, department.DepartmentId)
+                .FirstOrDefault()?.ShiftCount ?? 1;
+        }
+    }
+
+    public interface IDepartmentScheduleService
+    {
+        void SaveWorkAreaFilter(int userId, int departmentId, int[] selectedWorkAreaIds);
+
+        /// <summary>
+        /// The ids of the work areas the user selected in the department's schedule; null when none were saved.
+        /// </summary>
+        IEnumerable<int> GetWorkAreaFilter(int userId, int departmentId);
+    }
+
+    /// <summary>
+    /// Keeps each user's work area filter per department as a setting owned by the user.
+    /// </summary>
+    public class DepartmentScheduleService : IDepartmentScheduleService
+    {
+        private const string SettingsModule = "DepartmentSchedule";
+
+        public void SaveWorkAreaFilter(int userId, int departmentId, int[] selectedWorkAreaIds)
+        {
+            ts_DataSetting_C.SetGlobalSetting(SettingsModule, "WorkAreaFilter." + departmentId, userId.ToString(), string.Join(",", selectedWorkAreaIds));
+        }
+
+        public IEnumerable<int> GetWorkAreaFilter(int userId, int departmentId)
+        {
+            var value = (string)ts_DataSetting_C.GetGlobalSetting(SettingsModule, "WorkAreaFilter." + departmentId, userId.ToString(), null);
+            return value?.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse);
+        }
+    }
 }
 
 namespace Jalbeno.Perso.EinsatzPlan.DutyRosterPolicies
