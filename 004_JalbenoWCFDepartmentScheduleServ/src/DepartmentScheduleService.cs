@@ -42,6 +42,7 @@ using Activity = Jalbeno.DataClasses.Dispo.ts_DataActivity;
 using ActivityOrPeriodColumn = Jalbeno.WCF.DepartmentScheduleService.Contracts.DataContracts.ActivityOrPeriodColumn;
 using Department = Jalbeno.WCF.DepartmentScheduleService.Contracts.DataContracts.Department;
 using IDepartmentScheduleService = Jalbeno.WCF.DepartmentScheduleService.Contracts.ServiceContracts.IDepartmentScheduleService;
+using OperationResult = Jalbeno.WCF.Common.Contracts.DataContracts.OperationResult;
 using Role = Jalbeno.DataClasses.Dispo.ts_DataRole;
 using WorkAreaFilterItem = Jalbeno.WCF.DepartmentScheduleService.Contracts.DataContracts.WorkAreaFilterItem;
 

@@ -152,7 +152,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         /// </summary>
         public static bool UserCanDeleteCast(ts_DataUser user, ts_DataContract contract, ts_DataCast cast)
         {
-            return UserCanDeleteCast(user, contract, cast.Activity.Date2, cast.CastStatus.CastStatus);
+            return UserCanDeleteCast(user, contract, cast.Activity.Date2, (CastStatusTypeSubType)cast.CastStatus.CastStatus);
         }
 
         /// <summary>

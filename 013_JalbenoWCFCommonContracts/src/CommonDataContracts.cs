@@ -26,6 +26,8 @@ namespace Jalbeno.WCF.Common.Contracts.DataContracts
         public string Message { get; set; }
 
         public static OperationResult Succeeded() => new OperationResult { Success = true };
+
+        public static OperationResult Failed(string message) => new OperationResult { Message = message };
     }
 
     [DataContract]
