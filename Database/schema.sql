@@ -75,3 +75,29 @@ CREATE TABLE ts_datadutyrosterperiod (
 CREATE TABLE ts_dataresourceobject (
     resourceobjectid serial PRIMARY KEY
 );
+
+-- Schedules (008)
+-- Plans; planartid is ts_DataPlanLayout.PlanLayoutType, the settings columns hold the XML of the settings
+-- of the activity-based plans.
+CREATE TABLE ts_dataplanlayout (
+    planlayoutid serial PRIMARY KEY,
+    name text NOT NULL,
+    planartid integer NOT NULL,
+    plansettingsxml text,
+    masterplansettingsxml text,
+    activitysettingsxml text
+);
+
+-- A plan given for output from start to "end" to a group (userid), or to the public (userid null);
+-- publishinweb is SharingStatus (0 hidden, 1 public).
+CREATE TABLE ts_dataplanlayoutpermission (
+    planlayoutpermissionid serial PRIMARY KEY,
+    planlayoutid integer NOT NULL REFERENCES ts_dataplanlayout,
+    userid integer REFERENCES ts_datauser,
+    publishinweb integer NOT NULL DEFAULT 0,
+    start timestamp NOT NULL,
+    "end" timestamp NOT NULL
+);
+
+-- An activity's start (date and time) and title, listed by the daily schedule documents.
+ALTER TABLE ts_dataactivity ADD COLUMN IF NOT EXISTS start timestamp, ADD COLUMN IF NOT EXISTS title text;
