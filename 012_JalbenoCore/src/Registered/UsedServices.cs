@@ -15,14 +15,27 @@ namespace Jalbeno.Core
 
 namespace Jalbeno.Core.Interfaces
 {
-    public interface IPlanPermissionsSettingsService { }
-    public interface IDailyScheduleService { }
-}
+    using System.IO;
+    using Jalbeno.DataClasses.Plan;
+    using Jalbeno.DataClasses.Security;
+    using Jalbeno.Framework.Tools;
 
-namespace Jalbeno.Core.Plan
-{
-    public class PlanPermissionsSettingsService : Interfaces.IPlanPermissionsSettingsService { }
-    public class DailyScheduleService : Interfaces.IDailyScheduleService { }
+    public interface IPlanPermissionsSettingsService
+    {
+        /// <summary>
+        /// True when a permission of the plan that is shown in the web, given to one of the user's groups or to
+        /// the public, covers the whole period.
+        /// </summary>
+        bool IsUserAllowedToOutputSchedule(ts_DataUser user, ts_DataPlanLayout plan, Zeitraum period);
+    }
+
+    public interface IDailyScheduleService
+    {
+        /// <summary>
+        /// The document of the daily schedule's days, as PDF or else in the current document format.
+        /// </summary>
+        Stream CreateDocumentForTheaWeb(DailySchedulePlanConfiguration configuration, bool pdf);
+    }
 }
 
 namespace Jalbeno.Disposition
