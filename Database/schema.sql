@@ -76,6 +76,17 @@ CREATE TABLE ts_dataresourceobject (
     resourceobjectid serial PRIMARY KEY
 );
 
+-- JobService
+CREATE TABLE ts_datajob (
+    jobid serial PRIMARY KEY,
+    name text,
+    description text,
+    jobtypeid integer NOT NULL,
+    jobsettings text,
+    triggersettings text,
+    isactive boolean NOT NULL DEFAULT false
+);
+
 -- Schedules (008)
 -- Plans; planartid is ts_DataPlanLayout.PlanLayoutType, the settings columns hold the XML of the settings
 -- of the activity-based plans.
