@@ -137,7 +137,7 @@ namespace Jalbeno.Tests
             var personId = NewRow(m_host, "ts_dataperson", new { besitzergruppeid = ownerGroupId });
             var hidden = writer.Add(personId, "private.txt", new byte[1], ("OwnerId", ownerGroupId));
             var shown = writer.Add(personId, "public.txt", new byte[1], ("OwnerId", ownerGroupId));
-            AttachmentClient<object>.Set(shown, "PublicPermission", Jalbeno.DataClasses.Personal.PublicPermission.PublicReadOnly);
+            AttachmentClient<object>.Set(shown, "PublicPermission", PublicPermission.PublicReadOnly);
             writer.Ok("UpdatePersonAttachment", ("PersonAttachment", shown));
 
             Assert.Equal(2, writer.List(personId).Length);

@@ -50,7 +50,11 @@ namespace Jalbeno.Tests
         public void ContractDocument()
         {
             var client = Client<IContractDocumentAttachmentService>("ContractDocument", out var userId);
-            var contractId = NewRow(m_host, "ts_datacontract", new { ownergroupid = NewOwnerGroup(m_host, userId, 3) });
+            var contractId = NewRow(m_host, "ts_datacontract", new
+            {
+                personid = NewRow(m_host, "ts_dataperson"), contracttypeid = NewRow(m_host, "ts_datacontracttype", new { name = "Contract type" }),
+                start = new System.DateTime(2030, 1, 1), end = new System.DateTime(2030, 12, 31), ownergroupid = NewOwnerGroup(m_host, userId, 3)
+            });
             client.RunFlow(NewRow(m_host, "ts_datacontractconfirmation", new { contractid = contractId }));
         }
 
@@ -102,7 +106,8 @@ namespace Jalbeno.Tests
         public void RoleJobStep()
         {
             var client = Client<IRoleJobStepAttachmentService>("RoleJobStep", out var userId);
-            var roleId = NewRow(m_host, "ts_datarole", new { ownergroupid = NewOwnerGroup(m_host, userId, 10, 2, 2) });
+            var roleId = NewRow(m_host, "ts_datarole",
+                new { name = "Role", productionid = NewRow(m_host, "ts_dataproduction"), modul = 1, ownergroupid = NewOwnerGroup(m_host, userId, 10, 2, 2) });
             var categoryId = NewRow(m_host, "ts_datarolejobstepcategory", new { ispreparationorscenestep = 1 });
             client.RunFlow(NewRow(m_host, "ts_datarolejobstep", new { roleid = roleId, rolejobstepcategoryid = categoryId }));
         }

@@ -2,19 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Jalbeno.DataClasses.Connection;
+using Jalbeno.DataClasses.Dispo;
 using Jalbeno.DataClasses.Global;
-
-namespace Jalbeno.DataClasses.Dispo
-{
-    /// <summary>
-    /// A role of a production, owned by an owner group.
-    /// </summary>
-    public partial class ts_DataRole : ts_DataClass
-    {
-        public int RoleId { get; set; }
-        public int OwnerGroupId { get; set; }
-    }
-}
 
 namespace Jalbeno.DataClasses.Dispo.Role
 {
@@ -41,7 +30,7 @@ namespace Jalbeno.DataClasses.Dispo.Role
         public int RoleId { get; set; }
         public int RoleJobStepCategoryId { get; set; }
 
-        public ts_DataRole Role => DataMapping.Load<ts_DataRole>(Connection ?? ts_evt.aktConnection, "roleid = @p0", RoleId).FirstOrDefault();
+        public ts_DataRole Role => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataRole_C, ts_DataRole>(RoleId);
 
         public ts_DataRoleJobStepCategory RoleJobStepCategory =>
             DataMapping.Load<ts_DataRoleJobStepCategory>(Connection ?? ts_evt.aktConnection, "rolejobstepcategoryid = @p0", RoleJobStepCategoryId).FirstOrDefault();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Jalbeno.DataClasses.Connection;
 using Jalbeno.DataClasses.Global;
+using Jalbeno.DataClasses.Perso;
 using Jalbeno.DataClasses.Personal;
 using Jalbeno.DataClasses.Security;
 
@@ -45,7 +46,7 @@ namespace Jalbeno.DataClasses.Personal
         public int ContractConfirmationId { get; set; }
         public int ContractId { get; set; }
 
-        public ts_DataContract Contract => DataMapping.Load<ts_DataContract>(Connection ?? ts_evt.aktConnection, "contractid = @p0", ContractId).FirstOrDefault();
+        public ts_DataContract Contract => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataContract_C, ts_DataContract>(ContractId);
     }
 
     public partial class ts_DataContractConfirmation_C : ts_DataCollection<ts_DataContractConfirmation>
@@ -54,16 +55,5 @@ namespace Jalbeno.DataClasses.Personal
         {
             LoadByKey(contractConfirmationId);
         }
-    }
-
-    /// <summary>
-    /// A person's contract.
-    /// </summary>
-    public partial class ts_DataContract : ts_DataClass
-    {
-        public int ContractId { get; set; }
-        public int? OwnerGroupId { get; set; }
-
-        public ts_DataOwnerGroup OwnerGroup => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataOwnerGroup_C, ts_DataOwnerGroup>(OwnerGroupId);
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using Jalbeno.DataClasses.Connection;
 using Jalbeno.DataClasses.Global;
 using Jalbeno.DataClasses.Security;
+using Jalbeno.WCF.AttachmentService.Contracts.DataContracts;
 
 namespace Jalbeno.DataClasses.Personal
 {
@@ -14,16 +15,6 @@ namespace Jalbeno.DataClasses.Personal
     {
         Foto = 1,
         Import = 2
-    }
-
-    /// <summary>
-    /// Who besides the owner group's users may see a person's attachment.
-    /// </summary>
-    public enum PublicPermission
-    {
-        Private = 0,
-        PublicReadOnly = 1,
-        PublicReadWrite = 2
     }
 
     /// <summary>

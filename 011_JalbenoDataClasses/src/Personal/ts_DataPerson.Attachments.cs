@@ -17,11 +17,6 @@ namespace Jalbeno.DataClasses.Personal
 
     public partial class ts_DataPerson_C : ts_DataCollection<ts_DataPerson>
     {
-        public ts_DataPerson_C(TsDBA connection, int personId) : base(connection)
-        {
-            LoadByKey(personId);
-        }
-
         /// <summary>
         /// The persons the filter names; all of them, whoever the user is.
         /// </summary>

@@ -31,6 +31,16 @@ namespace Jalbeno.WCF.AttachmentService.Contracts.DataContracts
     }
 
     /// <summary>
+    /// Who besides the owner group's users may see a person's attachment.
+    /// </summary>
+    public enum PublicPermission
+    {
+        Private = 0,
+        PublicReadOnly = 1,
+        PublicReadWrite = 2
+    }
+
+    /// <summary>
     /// A special use of a person's picture (the values of SpecialUsages; Undefined for none).
     /// </summary>
     public enum SpecialPictureUsage

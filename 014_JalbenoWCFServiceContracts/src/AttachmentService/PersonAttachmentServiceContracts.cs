@@ -1,6 +1,5 @@
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Jalbeno.DataClasses.Personal;
 using Jalbeno.WCF.AttachmentService.Contracts.DataContracts;
 using Jalbeno.WCF.AttachmentService.Contracts.MessageContracts;
 
