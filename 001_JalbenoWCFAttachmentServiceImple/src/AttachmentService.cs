@@ -366,13 +366,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             Func<TLink, bool> filter = null)
         {
             var attachmentLink = ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<TLinkCollection, TLink>(attachmentLinkId);
-            var attachment = attachmentLink == null || filter?.Invoke(attachmentLink) == false ? default : GetAttachments(new[] { attachmentLink }).FirstOrDefault();
-            var attachmentParent = attachment.Item1 == null ? null : GetAttachmentParent(attachmentLink);
+            var linkAndAttachment = attachmentLink == null || filter?.Invoke(attachmentLink) == false ? default : GetAttachments(new[] { attachmentLink }).FirstOrDefault();
+            var attachmentParent = linkAndAttachment.Item1 == null ? null : GetAttachmentParent(attachmentLink);
             var permission = attachmentParent == null
                 ? OperationResult.Failed($"Attachment {attachmentLinkId} not found.")
                 : CheckPermission(write, attachmentParent, new[] { attachmentLink }, user, newAttachmentLinkOwnerId);
             return permission.Success
-                ? OperationResult<(TLink, ts_DataAttachment)>.Succeeded(attachment)
+                ? OperationResult<(TLink, ts_DataAttachment)>.Succeeded(linkAndAttachment)
                 : OperationResult<(TLink, ts_DataAttachment)>.Failed(permission.Message);
         }
 
