@@ -255,3 +255,59 @@ CREATE TABLE ts_dataformulaconfiguration (
     formulaparameter text,
     isweb boolean NOT NULL DEFAULT false
 );
+
+-- DutyRosterService (part 005): duty roster entries of a roster type with up to three work shifts, duty roster
+-- periods with their status, print layouts. permissiondataentry: 0 none, 1 own data, 2 all data; colours: ARGB, 0 none.
+ALTER TABLE ts_datauser ADD COLUMN personid integer REFERENCES ts_dataperson;
+ALTER TABLE ts_datacontract ADD COLUMN ownergroupid integer REFERENCES ts_dataownergroup,
+    ADD COLUMN isprimarycontract boolean NOT NULL DEFAULT false;
+
+CREATE TABLE ts_datadutyrosterprintlayout (
+    dutyrosterprintlayoutid serial PRIMARY KEY,
+    name text NOT NULL,
+    monthperiod boolean NOT NULL DEFAULT false
+);
+
+ALTER TABLE ts_datadepartment ADD COLUMN permissiondataentry integer NOT NULL DEFAULT 0,
+    ADD COLUMN dutyrosterprintlayoutid integer REFERENCES ts_datadutyrosterprintlayout;
+
+CREATE TABLE ts_datarostertype (
+    rostertypeid serial PRIMARY KEY,
+    name text NOT NULL,
+    isarbeitsplan boolean NOT NULL DEFAULT false
+);
+INSERT INTO ts_datarostertype (name, isarbeitsplan) VALUES ('Arbeitsplan', true);
+
+CREATE TABLE ts_datadutyroster (
+    dutyrosterid serial PRIMARY KEY,
+    contractid integer NOT NULL REFERENCES ts_datacontract,
+    rostertypeid integer NOT NULL REFERENCES ts_datarostertype,
+    date timestamp NOT NULL,
+    note text
+);
+
+-- shift: the slot of the entry, 1 to 3.
+CREATE TABLE ts_dataworkshift (
+    workshiftid serial PRIMARY KEY,
+    dutyrosterid integer NOT NULL REFERENCES ts_datadutyroster,
+    shift integer NOT NULL,
+    start timestamp,
+    "end" timestamp,
+    workingminutes integer NOT NULL DEFAULT 0,
+    backcolor integer NOT NULL DEFAULT 0,
+    forecolor integer NOT NULL DEFAULT 0,
+    notebackcolor integer NOT NULL DEFAULT 0,
+    noteforecolor integer NOT NULL DEFAULT 0,
+    shifttypeid integer REFERENCES ts_dataaztypen,
+    note text
+);
+
+CREATE TABLE ts_datadutyrosterperiodstatus (
+    dutyrosterperiodstatusid serial PRIMARY KEY,
+    name text NOT NULL,
+    isreleasedstatus boolean NOT NULL DEFAULT false
+);
+
+ALTER TABLE ts_datadutyrosterperiod ADD COLUMN departmentid integer REFERENCES ts_datadepartment,
+    ADD COLUMN start timestamp, ADD COLUMN "end" timestamp,
+    ADD COLUMN dutyrosterperiodstatusid integer REFERENCES ts_datadutyrosterperiodstatus;

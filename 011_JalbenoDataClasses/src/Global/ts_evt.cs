@@ -16,6 +16,8 @@ namespace Jalbeno.DataClasses.Global
         public static ts_Security Security { get; set; }
 
         public static ts_DataCache DataCache { get; } = new ts_DataCache();
+
+        public static ts_BasicCache BasicCache { get; } = new ts_BasicCache();
     }
 
     /// <summary>

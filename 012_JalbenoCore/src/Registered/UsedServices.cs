@@ -129,8 +129,50 @@ namespace Jalbeno.Disposition
 
 namespace Jalbeno.Perso.EinsatzPlan.DutyRosterPolicies
 {
-    public interface IDutyRosterEntryValidationRule { }
-    public class DutyRosterSumValueValidationRule : IDutyRosterEntryValidationRule { }
-    public class AccountValueValidationRule : IDutyRosterEntryValidationRule { }
-    public class DutyRosterShiftInDefaultPeriodValueValidationRule : IDutyRosterEntryValidationRule { }
+    using System.Collections.Generic;
+    using System.Linq;
+    using Jalbeno.DataClasses.Perso;
+
+    /// <summary>
+    /// A rule a duty roster entry is checked against; each breach is a warning.
+    /// </summary>
+    public interface IDutyRosterEntryValidationRule
+    {
+        IEnumerable<IDutyRosterEntryWarning> Validate(ts_DataContractDepartment contractDepartment, DutyDay entry);
+    }
+
+    /// <summary>
+    /// The work of a day adds up to at most 10 hours.
+    /// </summary>
+    public class DutyRosterSumValueValidationRule : IDutyRosterEntryValidationRule
+    {
+        public IEnumerable<IDutyRosterEntryWarning> Validate(ts_DataContractDepartment contractDepartment, DutyDay entry)
+        {
+            if (entry.RegularWorkingTimeMinutes + entry.OtherWorkingMinutes > 600)
+            {
+                yield return new DutyRosterEntryWarning("More than 10 hours of work on the day.", 2, -1);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each work shift is booked on a shift type (time account).
+    /// </summary>
+    public class AccountValueValidationRule : IDutyRosterEntryValidationRule
+    {
+        public IEnumerable<IDutyRosterEntryWarning> Validate(ts_DataContractDepartment contractDepartment, DutyDay entry) =>
+            entry.WorkShifts.Where(s => !s.IsEmpty && s.ShiftTypeId == null)
+                .Select(s => new DutyRosterEntryWarning($"Shift {s.Shift} has no shift type.", 1, s.Shift - 1));
+    }
+
+    /// <summary>
+    /// Each work shift lies in the days the contract is served in the work area.
+    /// </summary>
+    public class DutyRosterShiftInDefaultPeriodValueValidationRule : IDutyRosterEntryValidationRule
+    {
+        public IEnumerable<IDutyRosterEntryWarning> Validate(ts_DataContractDepartment contractDepartment, DutyDay entry) =>
+            entry.WorkShifts.Where(s => s.Period.HasValue
+                                        && (s.Period.Value.Start.Date < contractDepartment.Start.Date || s.Period.Value.End.Date > contractDepartment.End.Date))
+                .Select(s => new DutyRosterEntryWarning($"Shift {s.Shift} lies outside the contract's days in the work area.", 1, s.Shift - 1));
+    }
 }
