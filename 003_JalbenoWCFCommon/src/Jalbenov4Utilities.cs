@@ -201,6 +201,7 @@ namespace Jalbeno.WCF.Common
             unityContainer.RegisterType<IWebCalendarDataProvider, PersonalAppointmentsWebCalendarProvider>("PersonalAppointmentsWebCalendarProvider");
             unityContainer.RegisterType<IPersonAppointmentRepository, PersonAppointmentRepository>(new ContainerControlledLifetimeManager());
             unityContainer.RegisterType<IShiftService, ShiftService>(new ContainerControlledLifetimeManager());
+            unityContainer.RegisterType<Jalbeno.Perso.DutyRosterRelease.IDutyRosterReleaseService, Jalbeno.Perso.DutyRosterRelease.DutyRosterReleaseService>(new ContainerControlledLifetimeManager());
             // The validation rule names carry a "Jalbeno." prefix, unlike the other named
             // registrations, so lookups by name must include it.
             unityContainer.RegisterType<IDutyRosterEntryValidationRule, DutyRosterSumValueValidationRule>("Jalbeno.DutyRosterSumValueValidationRule");
