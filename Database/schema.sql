@@ -256,6 +256,29 @@ CREATE TABLE ts_dataformulaconfiguration (
     isweb boolean NOT NULL DEFAULT false
 );
 
+-- Schedules (008)
+-- Plans; planartid is ts_DataPlanLayout.PlanLayoutType, the settings columns hold the XML of the settings
+-- of the activity-based plans.
+CREATE TABLE ts_dataplanlayout (
+    planlayoutid serial PRIMARY KEY,
+    name text NOT NULL,
+    planartid integer NOT NULL,
+    plansettingsxml text,
+    masterplansettingsxml text,
+    activitysettingsxml text
+);
+
+-- A plan given for output from start to "end" to a group (userid), or to the public (userid null);
+-- publishinweb is SharingStatus (0 hidden, 1 public).
+CREATE TABLE ts_dataplanlayoutpermission (
+    planlayoutpermissionid serial PRIMARY KEY,
+    planlayoutid integer NOT NULL REFERENCES ts_dataplanlayout,
+    userid integer REFERENCES ts_datauser,
+    publishinweb integer NOT NULL DEFAULT 0,
+    start timestamp NOT NULL,
+    "end" timestamp NOT NULL
+);
+
 -- DutyRosterService (part 005): duty roster entries of a roster type with up to three work shifts, duty roster
 -- periods with their status, print layouts. permissiondataentry: 0 none, 1 own data, 2 all data; colours: ARGB, 0 none.
 ALTER TABLE ts_datauser ADD COLUMN personid integer REFERENCES ts_dataperson;
