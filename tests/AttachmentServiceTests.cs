@@ -59,9 +59,17 @@ namespace Jalbeno.Tests
         }
 
         [Fact]
-        public void DutyRosterPeriodStatus() =>
+        public void DutyRosterPeriodStatus()
+        {
+            var period = new
+            {
+                departmentid = NewRow(m_host, "ts_datadepartment", new { name = "Department", ownergroupid = NewRow(m_host, "ts_dataownergroup", new { name = "Group" }) }),
+                start = new System.DateTime(2040, 1, 2), end = new System.DateTime(2040, 1, 8),
+                dutyrosterperiodstatusid = NewRow(m_host, "ts_datadutyrosterperiodstatus", new { name = "Open" })
+            };
             Client<IDutyRosterPeriodStatusAttachmentService>("DutyRosterPeriodStatus", out _)
-                .RunFlow(NewRow(m_host, "ts_datadutyrosterperiod"), NewRow(m_host, "ts_datadutyrosterperiod"));
+                .RunFlow(NewRow(m_host, "ts_datadutyrosterperiod", period), NewRow(m_host, "ts_datadutyrosterperiod", period));
+        }
 
         [Fact]
         public void MeasureParticipation() => Client<IMeasureParticipationAttachmentService>("MeasureParticipation", out _).RunFlow(NewRow(m_host, "ts_datameasureparticipation"));

@@ -12,11 +12,4 @@ namespace Jalbeno.DataClasses.Perso.DutyRosterRelease
         public DateTime CreateAt { get; set; }
         public DateTime LastModified { get; set; }
     }
-
-    /// <summary>
-    /// The attachment service names this collection only as a type argument.
-    /// </summary>
-    public partial class ts_DataDutyRosterPeriod_C
-    {
-    }
 }
