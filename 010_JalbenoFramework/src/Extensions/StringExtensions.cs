@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace Jalbeno.Framework.Extensions
 {
     public static class StringExtensions
@@ -10,14 +8,6 @@ namespace Jalbeno.Framework.Extensions
         public static string AddWithSpace(this string text, string addition)
         {
             return string.IsNullOrEmpty(addition) ? text : text + " " + addition;
-        }
-
-        /// <summary>
-        /// The values as text, separated by the separator (e.g. [3, 7] and "," give "3,7").
-        /// </summary>
-        public static string JoinToString<T>(this IEnumerable<T> values, string separator)
-        {
-            return string.Join(separator, values);
         }
     }
 }
