@@ -12,7 +12,7 @@ namespace Jalbeno.Framework.Authentication
     /// <summary>
     /// Grants a call that carries a valid bearer token in its HTTP Authorization header and has the roles
     /// the service's [Authorize] asks for; an operation marked [AllowAnonymous] needs neither. The token's
-    /// principal goes into the authorization context as "Principal".
+    /// principal, or an anonymous one without a valid token, goes into the authorization context as "Principal".
     /// </summary>
     public class JwtAuthorizationManager : ServiceAuthorizationManager
     {
@@ -34,10 +34,7 @@ namespace Jalbeno.Framework.Authentication
                 : null;
 
             var principal = ValidateToken(httpRequest?.Headers[HttpRequestHeader.Authorization]);
-            if (principal != null)
-            {
-                operationContext.ServiceSecurityContext.AuthorizationContext.Properties["Principal"] = principal;
-            }
+            operationContext.ServiceSecurityContext.AuthorizationContext.Properties["Principal"] = principal ?? new ClaimsPrincipal(new ClaimsIdentity());
 
             var accessGranted = method?.IsDefined(typeof(AllowAnonymousAttribute), true) == true
                                 || principal != null && IsInRoles(principal, serviceType) && IsInRoles(principal, method);

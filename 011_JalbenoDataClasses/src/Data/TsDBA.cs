@@ -35,7 +35,10 @@ namespace Jalbeno.DataClasses.Connection
                 Host = connectionInfo.ServerName,
                 Database = connectionInfo.DatabaseName,
                 Username = connectionInfo.UserName,
-                Password = connectionInfo.Password
+                Password = connectionInfo.Password,
+                // Commands commit on their own; none joins an ambient System.Transactions transaction, such as
+                // the one Mono's net.tcp client channels leave open on a thread.
+                Enlist = false
             };
             if (connectionInfo.UseIntegratedSecurity)
             {
