@@ -7,6 +7,7 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Description;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web.Hosting;
 using Jalbeno.Stubs.Web;
 using Jalbeno.Stubs.Wcf;
@@ -25,7 +26,7 @@ namespace Host
 
         /// <summary>
         /// Creates the application domain on <paramref name="webDir"/> (whose bin folder holds this assembly)
-        /// and opens every service there. Returns the addresses served.
+        /// and opens every service there. Returns the addresses served, once the services answer.
         /// </summary>
         public static ServiceHostRunner Start(string webDir, int port, out string[] addresses)
         {
@@ -46,7 +47,13 @@ namespace Host
                 .Select(f => Assembly.Load(AssemblyName.GetAssemblyName(f)))
                 .ToList();
 
-            foreach (var svc in Directory.GetFiles(webDir, "*.svc").OrderBy(f => f))
+            // Mono's WCF keeps two pool workers waiting for each channel dispatcher (a service has two: its
+            // endpoint's and the help page's), and once past its minimum the pool adds workers slowly. Raised in
+            // time, the minimum lets the pool add them at its fastest, ten a second.
+            var svcFiles = Directory.GetFiles(webDir, "*.svc").OrderBy(f => f).ToList();
+            ThreadPool.GetMinThreads(out var workers, out var io);
+            ThreadPool.SetMinThreads(workers + 4 * svcFiles.Count, io);
+            foreach (var svc in svcFiles)
             {
                 var directive = File.ReadAllText(svc);
                 var serviceType = FindType(assemblies, Regex.Match(directive, "Service=\"([^\"]+)\"").Groups[1].Value);
@@ -74,7 +81,20 @@ namespace Host
                 Console.WriteLine($"Serving {serviceType.FullName} at {address}");
             }
 
+            // A service answers once the workers it waits with are there.
+            while (BusyWorkers() < 2 * m_hosts.Sum(h => h.ChannelDispatchers.Count))
+            {
+                Thread.Sleep(100);
+            }
+
             return m_hosts.SelectMany(h => h.BaseAddresses).Select(a => a.ToString()).ToArray();
+        }
+
+        private static int BusyWorkers()
+        {
+            ThreadPool.GetMaxThreads(out var max, out _);
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            return max - available;
         }
 
         public void Close()
