@@ -138,6 +138,8 @@ namespace Jalbeno.Tests
             Assert.Equal(("Cello 1", CastStatusTypeSubType.SureCast, false), (cast.RoleName, cast.Status.Type, cast.IsReadOnly));
             Assert.Equal("Cello 1", CellText(Call(s.Token, c => c.GetScheduleData(s.Department, s.Period)), s.Activity, s.Bert.Contract));
             Assert.Empty(Call(s.Token, c => c.GetCastableRoles(s.Bert.Contract, s.Activity)));
+            var meeting = m_host.Db.Insert("ts_dataactivity", new { date = s.Day, start = s.Day.AddHours(15), end = s.Day.AddHours(16), title = "Meeting" });
+            Assert.Empty(Call(s.Token, c => c.GetCastableRoles(s.Bert.Contract, meeting)));
             Assert.Equal("Already Casted", Call(s.Token, c => c.CanAddCast(s.Activity, s.Bert.Contract, s.Bert.Role)).Message);
             var twice = Assert.Throws<FaultException>(() => Call(s.Token, c => c.AddCast(s.Activity, s.Bert.Role, s.Bert.Contract)));
             Assert.Equal("Person already casted in that role", twice.Message);

@@ -43,12 +43,12 @@ namespace Jalbeno.DataClasses.Dispo
         }
 
         /// <summary>
-        /// The roles of the filter's production and module in its season.
+        /// The roles of the filter's production and module in its season; none without a production.
         /// </summary>
         public ts_DataRole_C(TsDBA connection, RoleFilter filter) : base(connection)
         {
             Load("productionid = @p0 AND (seasonid IS NULL OR seasonid = @p1) AND modul = @p2",
-                filter.Production.ProductionId, filter.Season?.SeasonId, filter.Modul);
+                filter.Production?.ProductionId, filter.Season?.SeasonId, filter.Modul);
         }
     }
 }
