@@ -135,6 +135,7 @@ namespace Jalbeno.Tests
             var title = Guid.NewGuid().ToString("N");
             m_host.Db.Insert("ts_dataactivity", new { date = Day.AddDays(1), start = Day.AddDays(1).AddHours(19.5), title = "In " + title });
             m_host.Db.Insert("ts_dataactivity", new { date = Day.AddDays(3), start = Day.AddDays(3), title = "Out " + title });
+            m_host.Db.Insert("ts_dataactivity", new { date = Day.AddDays(2), start = Day.AddDays(3).AddHours(0.5), title = "Night " + title });
             Stream Document(ts_DataUser user, int lastDay, int plan = 0)
             {
                 var identity = new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, user.UserID.ToString()) });
@@ -152,6 +153,7 @@ namespace Jalbeno.Tests
             var text = pdftotext.StandardOutput.ReadToEnd();
             File.Delete(file);
             Assert.Contains("19:30 In " + title, text);
+            Assert.Contains("00:30 Night " + title, text);
             Assert.DoesNotContain("Out " + title, text);
 
             Assert.Null(Document(User(), 2));

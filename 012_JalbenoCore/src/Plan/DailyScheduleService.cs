@@ -30,7 +30,7 @@ namespace Jalbeno.Core.Plan
     public class DailyScheduleService : IDailyScheduleService
     {
         /// <summary>
-        /// Lists each day with the activities that start on it, in the order they start.
+        /// Lists each day with the activities of that date, in the order they start.
         /// </summary>
         public Stream CreateDocumentForTheaWeb(DailySchedulePlanConfiguration configuration, bool pdf)
         {
@@ -40,7 +40,7 @@ namespace Jalbeno.Core.Plan
             for (var day = period.Start.Date; day <= period.End.Date; day = day.AddDays(1))
             {
                 document.Paragraphs.Add($"{day:dddd dd.MM.yyyy}");
-                document.Paragraphs.AddRange(activities.Where(a => a.Start.Date == day).Select(a => $"{a.Start:HH:mm} {a.Title}"));
+                document.Paragraphs.AddRange(activities.Where(a => a.Date.Date == day).Select(a => $"{a.Start:HH:mm} {a.Title}"));
             }
 
             ITsDocumentExporter exporter = new TsDocumentToAsposeWordsPdfExporter();
