@@ -148,6 +148,41 @@ namespace Jalbeno.Tests
         }
 
         [Fact]
+        public void ProductionAttachmentsAreListedToReadersOfTheirOwnerGroup()
+        {
+            var writer = Client<IProductionAttachmentService>("Production", out var writerId);
+            var reader = Client<IProductionAttachmentService>("Production", out var readerId);
+            var stranger = Client<IProductionAttachmentService>("Production", out _);
+            int groupA = NewOwnerGroup(m_host, writerId, 6), groupB = NewOwnerGroup(m_host, writerId, 6);
+            m_host.Db.Insert("ts_datapermission", new { userid = readerId, ownergroupid = groupA, permissionarea = 6, haswritepermission = 1 });
+            var productionId = NewRow(m_host, "ts_dataproduction", new { ownergroupid = groupA });
+            var ofA = writer.Id(writer.Add(productionId, "a.txt", new byte[1], ("OwnerId", groupA)));
+            writer.Add(productionId, "b.txt", new byte[1], ("OwnerId", groupB));
+
+            Assert.Equal(2, writer.List(productionId).Length);
+            Assert.Equal(new[] { ofA }, reader.List(productionId).Select(reader.Id));
+            Assert.Empty(stranger.List(productionId));
+            Assert.True(stranger.Has(productionId));
+            Assert.Empty((object[])AttachmentClient<object>.Get(writer.Ok("GetProductionsAttachments", ("ProductionIds", new int[0])), "ProductionAttachments"));
+        }
+
+        [Fact]
+        public void MovingALinkNeedsTheWriteRightUnderItsOwnerGroupAndTheNewOne()
+        {
+            var owner = Client<IPersonAttachmentService>("Person", out var ownerId);
+            var other = Client<IPersonAttachmentService>("Person", out var otherId);
+            int groupA = NewOwnerGroup(m_host, ownerId, 5), groupB = NewOwnerGroup(m_host, otherId, 5);
+            var attachment = owner.Add(NewRow(m_host, "ts_dataperson"), "private.txt", new byte[1], ("OwnerId", groupA));
+
+            AttachmentClient<object>.Set(attachment, "OwnerId", groupB);
+            Assert.Equal("Permission denied", Message(other.Call("UpdatePersonAttachment", ("PersonAttachment", attachment))));
+            Assert.StartsWith("Permission denied", Message(owner.Call("UpdatePersonAttachment", ("PersonAttachment", attachment))));
+            m_host.Db.Insert("ts_datapermission", new { userid = ownerId, ownergroupid = groupB, permissionarea = 5, haswritepermission = 2 });
+            owner.Ok("UpdatePersonAttachment", ("PersonAttachment", attachment));
+            other.Ok("GetPersonAttachment", ("PersonAttachmentId", owner.Id(attachment)));
+        }
+
+        [Fact]
         public void MergingPersonsMovesTheAttachments()
         {
             var client = Client<IPersonAttachmentService>("Person", out var userId);

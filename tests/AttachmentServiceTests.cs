@@ -184,7 +184,7 @@ namespace Jalbeno.Tests
             client.RunFlow(first);
 
             var added = client.Id(client.Add(first, "a.txt", new byte[] { 1 }));
-            var both = AttachmentClient<object>.Get(client.Ok("GetResourceObjectsAttachments", ("ResourceObjectIds", new[] { first, second })), "ResourceObjectAttachments");
+            var both = AttachmentClient<object>.Get(client.Ok("GetResourceObjectsAttachments", ("ResourceObjectIds", new[] { first, second, -1 })), "ResourceObjectAttachments");
             Assert.Equal(new[] { added }, ((object[])both).Select(client.Id));
         }
 

@@ -377,13 +377,16 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         }
 
         /// <summary>
-        /// The first of the parent's and the links' checks that fails, or success.
+        /// The first of the parent's and the links' checks that fails, or success. A link is written under its
+        /// current owner group, and under the new one when one is given.
         /// </summary>
         private OperationResult CheckPermission(bool write, TParent attachmentParent, IEnumerable<TLink> attachmentLinks, ts_DataUser user,
             int? newAttachmentLinkOwnerId)
         {
             var checks = new[] { write ? CanWriteAttachmentLinks(attachmentParent, user, newAttachmentLinkOwnerId) : CanReadAttachmentLinks(attachmentParent, user) }
-                .Concat(attachmentLinks.Select(link => write ? CanWriteAttachmentLink(link, user, newAttachmentLinkOwnerId) : CanReadAttachmentLink(link, user)));
+                .Concat(attachmentLinks.SelectMany(link => write
+                    ? new[] { null, newAttachmentLinkOwnerId }.Distinct().Select(ownerId => CanWriteAttachmentLink(link, user, ownerId))
+                    : new[] { CanReadAttachmentLink(link, user) }));
             return checks.FirstOrDefault(check => !check.Success) ?? OperationResult.Succeeded();
         }
 

@@ -27,7 +27,8 @@ namespace Jalbeno.DataClasses.Dispo
     }
 
     /// <summary>
-    /// The attachment links of productions; all of them, whoever the user is.
+    /// The attachment links of productions; with a user, those of the owner groups the user has a permission on
+    /// in the DocumentOwner area.
     /// </summary>
     public partial class ts_DataProductionAttachment_C : ts_DataCollection<ts_DataProductionAttachment>
     {
@@ -37,7 +38,16 @@ namespace Jalbeno.DataClasses.Dispo
 
         public ts_DataProductionAttachment_C(TsDBA connection, ts_DataUser user, IEnumerable<ts_DataProduction> productions) : base(connection)
         {
-            Load("productionid = ANY(@p0)", productions.Select(p => p.ProductionId).ToArray());
+            var productionIds = productions.Select(p => p.ProductionId).ToArray();
+            if (user == null)
+            {
+                Load("productionid = ANY(@p0)", productionIds);
+            }
+            else
+            {
+                Load("productionid = ANY(@p0) AND ownergroupid IN (SELECT ownergroupid FROM ts_datapermission WHERE userid = @p1 AND permissionarea = @p2 AND haswritepermission <> @p3)",
+                    productionIds, user.UserID, (int)ts_DataPermission.ts_PermissionArea.DocumentOwner, (int)GroupRight.NoPermission);
+            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Jalbeno.DataClasses.Connection;
 using Jalbeno.DataClasses.Global;
@@ -19,7 +20,7 @@ namespace Jalbeno.DataClasses.Dispo
         /// </summary>
         public ts_DataProduction_C(TsDBA connection, ProductionFilter filter, ts_DataUser user) : base(connection)
         {
-            LoadByKeys(filter.ProductionIds.Split(',').Select(int.Parse));
+            LoadByKeys(filter.ProductionIds.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse));
         }
     }
 

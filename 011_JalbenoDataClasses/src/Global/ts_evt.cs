@@ -41,17 +41,12 @@ namespace Jalbeno.DataClasses.Global
             return key.HasValue ? GetDataByPrimaryKeysOrDefault<TCollection, TData>(new[] { key.Value }).FirstOrDefault() : null;
         }
 
+        /// <summary>
+        /// The objects of the keys that exist; keys without a row are left out.
+        /// </summary>
         public IEnumerable<TData> GetDataByPrimaryKeys<TCollection, TData>(IEnumerable<int> keys) where TData : ts_DataClass, new()
         {
-            var keyList = keys.ToList();
-            var items = GetDataByPrimaryKeysOrDefault<TCollection, TData>(keyList).ToList();
-            var missing = keyList.Except(items.Select(i => i.PrimaryKeyValue)).ToList();
-            if (missing.Any())
-            {
-                throw new KeyNotFoundException($"{typeof(TData).Name} {string.Join(", ", missing)} does not exist.");
-            }
-
-            return items;
+            return GetDataByPrimaryKeysOrDefault<TCollection, TData>(keys);
         }
 
         /// <summary>
