@@ -72,6 +72,7 @@ namespace Jalbeno.Tests
             var (groupId, member) = Group();
             var ofGroup = Plan(Type.planungsart_s_plan);
             Permit(ofGroup, groupId, SharingStatus.Public, 2, 9);
+            Permit(ofGroup, groupId, SharingStatus.Public, 4, 12);
             var ofPublic = Plan(Type.planungsart_dienstplan_fv);
             Permit(ofPublic, null, SharingStatus.Public);
             var hidden = Plan(Type.planungsart_dienstplan_zv);
@@ -83,7 +84,7 @@ namespace Jalbeno.Tests
             var plans = DataTools.LoadPlans(member).ToDictionary(p => p.Plan.PlanLayoutId);
             Assert.Equal(new[] { ofGroup, ofPublic }, plans.Keys.Intersect(new[] { ofGroup, ofPublic, hidden, notListed }));
             Assert.True(plans[ofGroup].IsPublic);
-            Assert.Equal((Day.AddDays(2), Day.AddDays(9)), (plans[ofGroup].Start, plans[ofGroup].End));
+            Assert.Equal((Day.AddDays(2), Day.AddDays(12)), (plans[ofGroup].Start, plans[ofGroup].End));
 
             var publicPlans = DataTools.LoadPlans(User()).Select(p => p.Plan.PlanLayoutId).ToList();
             Assert.Equal(new[] { ofPublic }, publicPlans.Intersect(new[] { ofGroup, ofPublic, hidden, notListed }));
@@ -94,9 +95,10 @@ namespace Jalbeno.Tests
         {
             var master = Plan(Type.planungsart_monatsplan_gesamt, new PlanSettings { PeriodType = SchedulePeriodType.MonthBased, PeriodCount = 3 }, true);
             Permit(master, null, SharingStatus.Hidden, 1, 9);
+            Permit(master, null, SharingStatus.Hidden, 3, 12);
             Assert.False(DataTools.LoadPlan(master).IsPublic);
             var schedule = Schedule(master);
-            Assert.Equal((master, ScheduleType.CompanyActivityBased, SchedulePeriodType.MonthBased, 3, true, Day.AddDays(1), Day.AddDays(9)),
+            Assert.Equal((master, ScheduleType.CompanyActivityBased, SchedulePeriodType.MonthBased, 3, true, Day.AddDays(1), Day.AddDays(12)),
                 (schedule.Id, schedule.Type, schedule.SchedulePeriodType, schedule.SchedulePeriodCount, schedule.IsProductionRequired,
                     schedule.AvailableOutputPeriod.Start, schedule.AvailableOutputPeriod.End));
 

@@ -206,7 +206,7 @@ namespace Jalbeno.WCF.SchedulesService.Implementations
                 Plan = p.Key,
                 IsPublic = p.Value.Any(n => n.PublishInWeb == SharingStatus.Public),
                 Start = p.Value.Min(n => n.Start),
-                End = p.Value.Min(n => n.End)
+                End = p.Value.Max(n => n.End)
             });
         }
 
@@ -222,13 +222,13 @@ namespace Jalbeno.WCF.SchedulesService.Implementations
             });
 
 
-            // Min throws InvalidOperationException when the plan has no permissions at all.
+            // Min and Max throw InvalidOperationException when the plan has no permissions at all.
             return new PlanData
             {
                 Plan = plan,
                 IsPublic = permissions.Any(n => n.PublishInWeb == SharingStatus.Public),
                 Start = permissions.Min(n => n.Start),
-                End = permissions.Min(n => n.End)
+                End = permissions.Max(n => n.End)
             };
         }
 
