@@ -134,7 +134,7 @@ namespace Jalbeno.Tests
             Call(null, s => s.RunJob(id, new Dictionary<string, string> { { "date", "2030-01-02" } }));
             m_scheduler.WaitForLog($"Triggered {id}|2: job type 2, settings 'to=all', run settings date=2030-01-02");
 
-            Call(null, s => s.RescheduleJobs());
+            Call(token, s => s.RescheduleJobs());
             m_scheduler.WaitForLog("Deleted all jobs");
             m_scheduler.WaitForLog($"Scheduled {id}|2:");
             Assert.False(m_scheduler.Call(s => s.JobExists($"{id}|1")));
@@ -146,11 +146,12 @@ namespace Jalbeno.Tests
         }
 
         [Fact]
-        public void CreateJobRefusesAUserWithoutTheRole()
+        public void CreateJobAndRescheduleJobsRefuseACallerWithoutTheRole()
         {
             var token = m_host.CreateUser("Staff").Token;
             var fault = Assert.Throws<FaultException>(() => Call(token, s => s.CreateJob(NewJob(true))));
             Assert.Equal("Access is denied.", fault.Message);
+            Assert.Equal("Access is denied.", Assert.Throws<FaultException>(() => Call(null, s => s.RescheduleJobs())).Message);
         }
 
         [Fact]

@@ -221,7 +221,6 @@ namespace Jalbeno.WCF.JobService.Implementations
 		/// <summary>
 		/// Deletes all jobs from the scheduler and recreates them according to the configured values in the database.
 		/// </summary>
-		[AllowAnonymous]
 		public void RescheduleJobs()
 		{
 			m_schedulerServiceProxy.Use(s =>
