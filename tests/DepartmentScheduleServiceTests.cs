@@ -228,6 +228,12 @@ namespace Jalbeno.Tests
             var casts = Call(user.Token, c => c.GetCast(s.Activity, s.Anna.Contract)).OrderBy(c => c.CastId);
             Assert.Equal(new[] { (CastStatusTypeSubType.SureCast, true), (CastStatusTypeSubType.NotCast, false) }, casts.Select(c => (c.Status.Type, c.IsReadOnly)));
             Assert.Equal("Not Authorized for this operation", Call(user.Token, c => c.CanDeleteCast(s.AnnasCast, s.Anna.Contract)).Message);
+            var free = m_host.Db.Insert("ts_datacast", new
+            {
+                activityid = s.Activity, roleid = s.Anna.Role, personid = PersonOf(s.Anna.Contract), contractid = s.Anna.Contract,
+                caststatusid = m_host.Db.Insert("ts_datacaststatus", new { name = "Free", sort = 3, caststatus = 0 })
+            });
+            Assert.True(Call(user.Token, c => c.CanDeleteCast(free, s.Anna.Contract)).Success);
             var department = Call(user.Token, c => c.GetDepartmentsUserCanReadOrWrite()).Single();
             Assert.Equal((true, false), (department.CanRead, department.CanWrite));
             Assert.Equal(new[] { s.Violins, s.Cellos }, department.ManageableInstrumentGroups);
@@ -243,6 +249,8 @@ namespace Jalbeno.Tests
             Assert.Equal("Not Authorized for this operation", Call(stranger, c => c.CanAddCast(s.Activity, s.Bert.Contract, s.Bert.Role)).Message);
             Assert.Equal("Operation denied.", Assert.Throws<FaultException>(() => Call(stranger, c => c.AddCast(s.Activity, s.Bert.Role, s.Bert.Contract))).Message);
             Assert.True(Call(stranger, c => c.GetCast(s.Activity, s.Anna.Contract)).Single().IsReadOnly);
+            Assert.Equal("Unknown ContractDepartment or Access denied.",
+                Assert.Throws<FaultException>(() => Call(stranger, c => c.GetScheduleDataForContract(s.Bert.Contract, s.Period))).Message);
             Assert.Empty(Call(stranger, c => c.GetDepartmentsUserCanReadOrWrite()));
             Assert.Empty(Filter(stranger, s));
 

@@ -223,7 +223,8 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
             var periodClass = new Zeitraum(period.Start, period.End);
             var contractDepartment = contract.GetContractDepartment(periodClass);
 
-            if (contractDepartment == null)
+            if (contractDepartment == null
+                || !OrchesterDepartmentPermissionHelper.GetDepartmentWithSecurityInfo(user, contractDepartment.WorkArea.Department).CanRead)
             {
                 throw new FaultException("Unknown ContractDepartment or Access denied.");
             }
@@ -641,7 +642,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
 
             if (!canDeleteCast.Success)
             {
-                return;
+                throw new FaultException(canDeleteCast.Message);
             }
             
             var cast = (

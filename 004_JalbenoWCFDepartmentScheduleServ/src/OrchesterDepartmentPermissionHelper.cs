@@ -178,10 +178,8 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
                 if (status == CastStatusTypeSubType.NotCast)
                     return true;
 
-                // With only read rights and a status other than NotCast, deletion is allowed only
-                // while no cast status in the master data list is of type SureCast; the cast's own
-                // status does not decide this.
-                return ts_evt.DataCache.GetMasterDataList<ts_DataCastStatus_C, ts_DataCastStatus>().All(n => n.CastStatus != ts_DataCastStatus.CastStatusTyp.SureCast);
+                // With only partial rights, a cast whose own status is SureCast is not deleted.
+                return status != CastStatusTypeSubType.SureCast;
             }
 
             return false;
