@@ -107,6 +107,7 @@ namespace Jalbeno.Tests
             Assert.Equal(Color.White.ToArgb(), shifts[0].ForeColor?.ToArgb());
             Assert.Equal($"WS{saved.DutyRosterEntryId}-1", shifts[1].ShiftEntryKey);
             Assert.Equal(expected, Call(r.Token, c => c.GetDutyRosterEntriesById(saved.DutyRosterEntryId.Value)).ShiftEntries.Select(Summary));
+            Assert.Throws<FaultException<ServiceException>>(() => Call(m_host.CreateUser().Token, c => c.GetDutyRosterEntriesById(saved.DutyRosterEntryId.Value)));
 
             var added = Call(r.Token, c => c.SaveShift(Shift(r.Contract, 1, 18, 20, r.Early, key: "Date" + Day.AddDays(1).ToString("yyyy-MM-dd"))));
             var changed = Call(r.Token, c => c.SaveShift(Shift(r.Contract, 1, 14, 17, r.Early, key: shifts[1].ShiftEntryKey)));
@@ -131,6 +132,10 @@ namespace Jalbeno.Tests
             {
                 SetDutyRosterPeriodStatusParameter = new SetDutyRosterPeriodStatusParameter { DepartmentId = r.Department, PeriodStatusId = r.Released, PeriodStart = Day.AddDays(7) }
             };
+            var reader = m_host.CreateUser();
+            m_host.Db.Insert("ts_datapermission", new { userid = reader.UserId, ownergroupid = r.OwnerGroup, permissionarea = 1, haswritepermission = 1 });
+            Assert.False(Call(reader.Token, c => c.SetDutyRosterPeriodStatus(request)).IsSuccessful);
+            Assert.Equal(Day.AddDays(6), Call(r.Token, c => c.GetDepartments()).Single().LastReleasedWeek);
             Assert.True(Call(r.Token, c => c.SetDutyRosterPeriodStatus(request)).IsSuccessful);
             Assert.Equal(Day.AddDays(13), Call(r.Token, c => c.GetDepartments()).Single().LastReleasedWeek);
         }

@@ -326,7 +326,13 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             var dpm = GetManagerByContract(dr.Contract, dr.Date, user);
 
-            var canEdit = dpm.GetPermission(dr) == GroupRight.ReadWrite;
+            var permission = dpm.GetPermission(dr);
+            if (permission == GroupRight.NoPermission)
+            {
+                throw new Exception("Permission denied.");
+            }
+
+            var canEdit = permission == GroupRight.ReadWrite;
 
             return CreateDutyRosterEntry(dr, dpm.GetWarnings(dr.ContractDepartment, dr), canEdit);
         }
@@ -539,7 +545,7 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             if (entry.ContractId == null)
             {
-                OperationResult.Failed("No Contract");
+                throw new ApplicationException("No Contract");
             }
 
             var contract = GetContractById(entry.ContractId.Value);
@@ -563,7 +569,7 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             if (shiftEntry.ContractId == null)
             {
-                OperationResult.Failed("No Contract");
+                throw new ApplicationException("No Contract");
             }
 
             var contract = GetContractById(shiftEntry.ContractId.Value);
@@ -606,6 +612,10 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
         public ShiftEntryDTO SaveShift(ShiftEntryDTO shiftEntry)
         {
             var dutyEntry = GetDutyEntryByShiftDTO(shiftEntry, out var index, out var dpm);
+            if (index < 0)
+            {
+                throw new ApplicationException("All shifts of the day are taken.");
+            }
 
             dpm.Save(dutyEntry);
 
@@ -621,6 +631,7 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
             SetDutyRosterPeriodStatusRequest request
         )
         {
+            var user = GetInitializeAndGetUser();
             var releaseService = Dependency.Resolve<IDutyRosterReleaseService>();
 
             var department = ts_evt.DataCache.GetDataByPrimaryKey<
@@ -628,7 +639,8 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
                 ts_DataDepartment
             >(request.SetDutyRosterPeriodStatusParameter.DepartmentId);
 
-            if (department == null)
+            if (department == null
+                || user.GetUserGroup(department.OwnerGroupId, ts_DataPermission.ts_PermissionArea.Department)?.HasWriteRight != true)
             {
                 return new SetDutyRosterPeriodStatusResponse { IsSuccessful = false };
             }
