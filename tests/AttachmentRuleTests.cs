@@ -107,11 +107,14 @@ namespace Jalbeno.Tests
         public void ThumbnailsHaveTheSizeAskedForAndAreCached()
         {
             var client = Client<IResourceAttachmentService>("Resource", out var userId);
-            var id = client.Id(client.Add(NewRow(m_host, "ts_dataresource", new { ownerid = NewOwnerGroup(m_host, userId, 7) }), "image.png", Png(200, 100)));
+            var resourceId = NewRow(m_host, "ts_dataresource", new { ownerid = NewOwnerGroup(m_host, userId, 7) });
+            var id = client.Id(client.Add(resourceId, "image.png", Png(200, 100)));
 
             var landscape = Thumbnail(client, "GetResourceAttachmentThumbnailData", id, 50, false);
             Assert.Equal(new Size(50, 25), landscape.Size);
             Assert.Equal(new Size(80, 40), Thumbnail(client, "GetResourceAttachmentThumbnailData", id, 40, true).Size);
+            var odd = client.Id(client.Add(resourceId, "odd.png", Png(300, 299)));
+            Assert.Equal(new Size(200, 199), Thumbnail(client, "GetResourceAttachmentThumbnailData", odd, 200, false).Size);
             var attachmentId = m_host.Db.Scalar<int>("SELECT attachmentid FROM ts_dataresourceattachment WHERE resourceattachmentid = @p0", id);
             var cached = Path.Combine(m_host.WebDir, "App_Data", "Attachments", "Resource", "Thumbnails", attachmentId + "_50_landscape.png");
             Assert.True(File.Exists(cached));
@@ -194,6 +197,11 @@ namespace Jalbeno.Tests
             Assert.Empty(client.List(mergedId));
             Assert.Equal(new[] { client.Id(moved) }, client.List(keptId).Select(client.Id));
             Assert.Equal($"PersonIds is identical '{keptId}'", Message(client.Call("MergePersons", ("NotMergedPersonId", keptId), ("PersonId", keptId))));
+
+            // Only a user who may write the links under their owner group moves them.
+            var stranger = Client<IPersonAttachmentService>("Person", out _);
+            Assert.Equal("Permission denied", Message(stranger.Call("MergePersons", ("NotMergedPersonId", keptId), ("PersonId", mergedId))));
+            Assert.Single(client.List(keptId));
         }
     }
 }

@@ -61,14 +61,20 @@ namespace Jalbeno.Tests
         [Fact]
         public void DutyRosterPeriodStatus()
         {
+            var client = Client<IDutyRosterPeriodStatusAttachmentService>("DutyRosterPeriodStatus", out var userId);
             var period = new
             {
-                departmentid = NewRow(m_host, "ts_datadepartment", new { name = "Department", ownergroupid = NewRow(m_host, "ts_dataownergroup", new { name = "Group" }) }),
+                departmentid = NewRow(m_host, "ts_datadepartment", new { name = "Department", ownergroupid = NewOwnerGroup(m_host, userId, 1) }),
                 start = new System.DateTime(2040, 1, 2), end = new System.DateTime(2040, 1, 8),
                 dutyrosterperiodstatusid = NewRow(m_host, "ts_datadutyrosterperiodstatus", new { name = "Open" })
             };
-            Client<IDutyRosterPeriodStatusAttachmentService>("DutyRosterPeriodStatus", out _)
-                .RunFlow(NewRow(m_host, "ts_datadutyrosterperiod", period), NewRow(m_host, "ts_datadutyrosterperiod", period));
+            var periodId = NewRow(m_host, "ts_datadutyrosterperiod", period);
+            client.RunFlow(periodId, NewRow(m_host, "ts_datadutyrosterperiod", period));
+
+            // Only users with a permission on the department's owner group (area 1) may read it.
+            client.Add(periodId, "a.txt", new byte[1]);
+            var stranger = Client<IDutyRosterPeriodStatusAttachmentService>("DutyRosterPeriodStatus", out _);
+            Assert.Equal("Permission denied", AttachmentClient<object>.Get(stranger.Call("GetDutyRosterPeriodStatusAttachment", ("DutyRosterPeriodStatusAttachmentId", periodId)), "Message"));
         }
 
         [Fact]

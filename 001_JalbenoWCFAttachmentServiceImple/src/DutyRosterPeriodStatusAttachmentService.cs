@@ -261,7 +261,12 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         protected override OperationResult CanReadAttachmentLinks(ts_DataDutyRosterPeriod attachmentParent, ts_DataUser user)
         {
-            return OperationResult.Succeeded();
+            if (user.GetUserGroup(attachmentParent.Department.OwnerGroupId, ts_DataPermission.ts_PermissionArea.Department) != null)
+            {
+                return OperationResult.Succeeded();
+            }
+
+            return OperationResult.Failed("Permission denied");
         }
 
         [CanBeNull]
@@ -272,7 +277,12 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         protected override OperationResult CanWriteAttachmentLinks(ts_DataDutyRosterPeriod attachmentParent, ts_DataUser user, int? newAttachmentLinkOwnerId)
         {
-            return OperationResult.Succeeded();
+            if (user.GetUserGroup(attachmentParent.Department.OwnerGroupId, ts_DataPermission.ts_PermissionArea.Department)?.HasWriteRight == true)
+            {
+                return OperationResult.Succeeded();
+            }
+
+            return OperationResult.Failed("Permission denied");
         }
 
         protected override int GetAttachmentId(ts_DataDutyRosterPeriod attachmentLink)

@@ -281,6 +281,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         public MergePersonAttachmentResponse MergePersons(MergePersonAttachmentRequest request)
         {
+            Jalbenov4Utilities.Initialize();
+            OperationResult<ts_DataUser> authenticatedUser = GetAuthenticatedUser();
+            if (authenticatedUser.Failed())
+            {
+                return new MergePersonAttachmentResponse { Success = false, Message = "Unknown User." };
+            }
+
             if (request.NotMergedPersonId == 0 || request.PersonId == 0)
             {
                 return new MergePersonAttachmentResponse { Success = false, Message = "PersonId is '0'" };
@@ -293,8 +300,16 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             ts_DataPerson notMergedPerson = ts_evt.DataCache.GetDataByPrimaryKey<ts_DataPerson_C, ts_DataPerson>(request.NotMergedPersonId);
 
+            var attachmentLinks = new ts_DataPersonAttachment_C(ts_evt.aktConnection, (ts_DataUser)null, notMergedPerson);
+            OperationResult permission = attachmentLinks.Select(attachmentLink => CanWriteAttachmentLink(attachmentLink, authenticatedUser.ReturnValue, null))
+                .FirstOrDefault(result => result.Failed());
+            if (permission != null)
+            {
+                return new MergePersonAttachmentResponse { Success = false, Message = permission.Message };
+            }
+
             string message = null;
-            foreach (ts_DataPersonAttachment attachmentLink in new ts_DataPersonAttachment_C(ts_evt.aktConnection, (ts_DataUser)null, notMergedPerson))
+            foreach (ts_DataPersonAttachment attachmentLink in attachmentLinks)
             {
                 attachmentLink.PersonId = request.PersonId;
                 if (!attachmentLink.Save(ref message))

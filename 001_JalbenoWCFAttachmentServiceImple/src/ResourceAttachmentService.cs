@@ -363,6 +363,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             DeleteResourceAttachmentsResponse result;
 
+            Jalbenov4Utilities.Initialize();
             var user = GetAuthenticatedUser();
             if (!user.Success)
             {

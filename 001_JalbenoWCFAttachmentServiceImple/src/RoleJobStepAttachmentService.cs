@@ -286,6 +286,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             // The step id identifies the parent whose attachments are all removed. The write check
             // applies through the base class.
+            Jalbenov4Utilities.Initialize();
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new DeleteRoleJobStepAttachmentsResponse { Success = false, Message = user.Message };

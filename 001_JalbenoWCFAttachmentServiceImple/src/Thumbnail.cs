@@ -16,18 +16,18 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         public Image GetThumbnail(String strFilename, int nScalePercentage)
         {
-            Image imgFullSize = Image.FromFile(strFilename);
-            Image Result = GetThumbnail(imgFullSize, nScalePercentage);
-            imgFullSize.Dispose();
-            return Result;
+            using (Image imgFullSize = Image.FromFile(strFilename))
+            {
+                return GetThumbnail(imgFullSize, nScalePercentage);
+            }
         }
 
         public Image GetThumbnail(String strFilename, int nWidth, int nHeight)
         {
-            Image imgFullSize = Image.FromFile(strFilename);
-            Image Result = GetThumbnail(imgFullSize, nWidth, nHeight);
-            imgFullSize.Dispose();
-            return Result;
+            using (Image imgFullSize = Image.FromFile(strFilename))
+            {
+                return GetThumbnail(imgFullSize, nWidth, nHeight);
+            }
         }
 
         public Image GetThumbnail(Image imgFullSize, int nScalePercentage)
@@ -54,27 +54,27 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         public Image GetThumbnail(String strFilename, int nPixelSize, bool bPortrait)
         {
-            Image imgFullSize = Image.FromFile(strFilename);
-            Image Result = GetThumbnail(imgFullSize, nPixelSize, bPortrait);
-            imgFullSize.Dispose();
-            return Result;
+            using (Image imgFullSize = Image.FromFile(strFilename))
+            {
+                return GetThumbnail(imgFullSize, nPixelSize, bPortrait);
+            }
         }
 
         public Image GetThumbnail(Image imgFullSize, int nPixelSize, bool bPortrait)
         {
             //We need to determine what the correct scale percentage is
             int nWidth = imgFullSize.Width, nHeight = imgFullSize.Height;
-            int nScale = 0;
+            double nScale = 0;
 
             if (bPortrait)
             {
-                nScale = (int)(nPixelSize * 100.0 / nHeight);
+                nScale = nPixelSize * 100.0 / nHeight;
                 nWidth = (int)(nWidth * (nScale / 100.0));
                 nHeight = nPixelSize;
             }
             else
             {
-                nScale = (int)(nPixelSize * 100.0 / nWidth);
+                nScale = nPixelSize * 100.0 / nWidth;
                 nHeight = (int)(nHeight * (nScale / 100.0));
                 nWidth = nPixelSize;
             }
