@@ -1,5 +1,5 @@
 -- Schema of the back end's database (PostgreSQL). One table per data class: the table is the class name in
--- lower case, its columns the class's properties in lower case (see DataMapping in 011_JalbenoDataClasses).
+-- lower case, its columns the class's properties in lower case (see DataMapping in Jalbeno.DataClasses).
 
 -- The identifier of this database, sent by clients in the JalbenoDatabaseIdentifier header.
 CREATE TABLE ts_databaseidentifier (
@@ -51,7 +51,7 @@ CREATE TABLE ts_dataseason (
     ende timestamp NOT NULL
 );
 
--- Data classes several parts use; each part adds the columns it needs.
+-- Data classes several services use; each service adds the columns it needs.
 CREATE TABLE ts_dataactivity (
     activityid serial PRIMARY KEY
 );
@@ -87,7 +87,7 @@ CREATE TABLE ts_datajob (
     isactive boolean NOT NULL DEFAULT false
 );
 
--- DepartmentScheduleService (part 004): departments with work areas, contracts and their work areas over time,
+-- DepartmentScheduleService: departments with work areas, contracts and their work areas over time,
 -- persons' qualifications and communication entries, activities with roles and casts, cast statuses, formulas.
 ALTER TABLE ts_dataownergroup ADD COLUMN modul integer NOT NULL DEFAULT 0;
 
@@ -256,7 +256,7 @@ CREATE TABLE ts_dataformulaconfiguration (
     isweb boolean NOT NULL DEFAULT false
 );
 
--- Schedules (008)
+-- Schedules (Jalbeno.WCF.SchedulesService.Implementations)
 -- Plans; planartid is ts_DataPlanLayout.PlanLayoutType, the settings columns hold the XML of the settings
 -- of the activity-based plans.
 CREATE TABLE ts_dataplanlayout (
@@ -279,7 +279,7 @@ CREATE TABLE ts_dataplanlayoutpermission (
     "end" timestamp NOT NULL
 );
 
--- DutyRosterService (part 005): duty roster entries of a roster type with up to three work shifts, duty roster
+-- DutyRosterService: duty roster entries of a roster type with up to three work shifts, duty roster
 -- periods with their status, print layouts. permissiondataentry: 0 none, 1 own data, 2 all data; colours: ARGB, 0 none.
 ALTER TABLE ts_datauser ADD COLUMN personid integer REFERENCES ts_dataperson;
 ALTER TABLE ts_datacontract ADD COLUMN ownergroupid integer REFERENCES ts_dataownergroup,
@@ -335,7 +335,7 @@ ALTER TABLE ts_datadutyrosterperiod ADD COLUMN departmentid integer REFERENCES t
     ADD COLUMN start timestamp, ADD COLUMN "end" timestamp,
     ADD COLUMN dutyrosterperiodstatusid integer REFERENCES ts_datadutyrosterperiodstatus;
 
--- Attachments (part 001): the stored files, the parents they are attached to and the links between them.
+-- Attachments: the stored files, the parents they are attached to and the links between them.
 -- A file's content lies on disk (see Web/Config/settings.attachmentservice.config), named by attachmentid.
 CREATE TABLE ts_dataattachment (
     attachmentid serial PRIMARY KEY,

@@ -1,2 +1,0 @@
-// Namespaces the duty roster service imports and takes nothing from.
-namespace Jalbeno.Framework.GridManager { internal static class NamespaceMarker { } }
