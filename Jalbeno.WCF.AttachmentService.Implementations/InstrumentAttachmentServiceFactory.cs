@@ -5,7 +5,6 @@ using Unity;
 
 namespace Jalbeno.WCF.AttachmentService.Implementations
 {
-
     /// <summary>
     /// Each host factory builds its own container; the logging extension must be added before types
     /// are registered so injected ILog instances are created for each resolved service.
@@ -20,20 +19,4 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             container.RegisterType<IInstrumentAttachmentService, InstrumentAttachmentService>();
         }
     }
-
-
-    public class ScoreAttachmentServiceFactory : JwtAuthorizationManagerUnityServiceHostFactory
-    {
-        protected override void ConfigureContainer(Unity.IUnityContainer container)
-        {
-            // Initialised here as well so the container setup can use the utilities before any
-            // service call runs.
-            Jalbenov4Utilities.Initialize();
-            container.AddNewExtension<Framework.Logging.Unity.LogExtension>();
-            container.RegisterType<Core.Settings.ISettingsService, Core.Settings.SettingsService>();
-            container.RegisterType<IScoreAttachmentService, ScoreAttachmentService>();
-        }
-    }
-
-
 }
