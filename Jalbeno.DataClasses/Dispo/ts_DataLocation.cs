@@ -1,3 +1,5 @@
+using Jalbeno.DataClasses.Connection;
+
 namespace Jalbeno.DataClasses.Dispo
 {
     /// <summary>
@@ -6,5 +8,17 @@ namespace Jalbeno.DataClasses.Dispo
     public partial class ts_DataLocation : ts_DataClass
     {
         public int LocationId { get; set; }
+
+        public string Name { get; set; }
+        public string ShortName { get; set; }
+        public int Sort { get; set; }
+    }
+
+    public partial class ts_DataLocation_C : ts_DataCollection<ts_DataLocation>
+    {
+        public ts_DataLocation_C(TsDBA connection, int locationId) : base(connection)
+        {
+            LoadByKey(locationId);
+        }
     }
 }

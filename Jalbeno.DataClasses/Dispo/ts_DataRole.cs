@@ -26,6 +26,11 @@ namespace Jalbeno.DataClasses.Dispo
         public HashSet<ts_DataQualification> QualificationSet => new HashSet<ts_DataQualification>(
             DataMapping.Load<ts_DataQualification>(ts_evt.aktConnection,
                 "qualificationid IN (SELECT qualificationid FROM ts_datarolequalification WHERE roleid = @p0)", RoleId));
+
+        /// <summary>
+        /// The owner group whose users may work with the role's job steps.
+        /// </summary>
+        public int OwnerGroupId { get; set; }
     }
 
     public class RoleFilter

@@ -1,3 +1,5 @@
+using Jalbeno.DataClasses.Connection;
+
 namespace Jalbeno.DataClasses.Perso
 {
     /// <summary>
@@ -12,5 +14,13 @@ namespace Jalbeno.DataClasses.Perso
         public int Sort { get; set; }
         public int BackColor { get; set; }
         public int BlockBackColor { get; set; }
+    }
+
+    public partial class ts_DataAZTypen_C : ts_DataCollection<ts_DataAZTypen>
+    {
+        public ts_DataAZTypen_C(TsDBA connection) : base(connection)
+        {
+            Load();
+        }
     }
 }

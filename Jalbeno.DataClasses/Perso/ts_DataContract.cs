@@ -4,6 +4,7 @@ using System.Linq;
 using Jalbeno.DataClasses.Connection;
 using Jalbeno.DataClasses.Global;
 using Jalbeno.DataClasses.Personal;
+using Jalbeno.DataClasses.Security;
 using Jalbeno.Framework.Tools;
 
 namespace Jalbeno.DataClasses.Perso
@@ -50,6 +51,19 @@ namespace Jalbeno.DataClasses.Perso
         {
             return GetContractDepartment(new Zeitraum(date.ToDateTime(), date.ToDateTime()));
         }
+
+        public int? OwnerGroupId { get; set; }
+
+        /// <summary>
+        /// On a day that several contracts of a person cover, the primary one counts.
+        /// </summary>
+        public bool IsPrimaryContract { get; set; }
+
+        public ts_DataOwnerGroup OwnerGroup => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataOwnerGroup_C, ts_DataOwnerGroup>(OwnerGroupId);
+
+        public DatePeriod DatePeriod => DatePeriod.GetDatePeriodFromDateTime(Start, End);
+
+        public ts_DataContractDepartment GetContractDepartment(DatePeriod period) => GetContractDepartment(period.ToZeitraum());
     }
 
     public partial class ts_DataContract_C : ts_DataCollection<ts_DataContract>

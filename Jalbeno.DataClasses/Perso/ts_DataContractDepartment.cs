@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Jalbeno.DataClasses.Connection;
 using Jalbeno.DataClasses.Global;
+using Jalbeno.DataClasses.Security;
 using Jalbeno.Framework.Tools;
 
 namespace Jalbeno.DataClasses.Perso
@@ -22,6 +23,18 @@ namespace Jalbeno.DataClasses.Perso
         public ts_DataContract Contract => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataContract_C, ts_DataContract>(ContractId);
 
         public ts_DataWorkArea WorkArea => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataWorkArea_C, ts_DataWorkArea>(WorkAreaId);
+
+        /// <summary>
+        /// True when the contract is the user's own (the user is its person) and the department lets persons
+        /// enter their own duty roster entries.
+        /// </summary>
+        public bool CanCurrentUserWriteOwnData(ts_DataUser user) =>
+            user.PersonId == Contract.PersonId && WorkArea.Department.PermissionDataEntry >= ts_PermissionDataEntry.OwnData;
+
+        /// <summary>
+        /// The regular data (the work shifts) of one's own contract are written under the same rule as its entries.
+        /// </summary>
+        public bool CanCurrentUserWriteOwnRegularData(ts_DataUser user) => CanCurrentUserWriteOwnData(user);
     }
 
     public partial class ts_DataContractDepartment_C : ts_DataCollection<ts_DataContractDepartment>

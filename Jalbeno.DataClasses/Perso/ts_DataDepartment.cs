@@ -51,6 +51,16 @@ namespace Jalbeno.DataClasses.Perso
             return DataMapping.Load<ts_DataFormulaConfiguration>(ts_evt.aktConnection, "departmentid = @p0 AND isweb = @p1", DepartmentId, isWeb)
                 .Cast<IFormulaConfiguration>().ToList();
         }
+
+        public ts_PermissionDataEntry PermissionDataEntry { get; set; }
+
+        public int? DutyRosterPrintLayoutId { get; set; }
+
+        /// <summary>
+        /// The department's layout of the printed duty roster; null for the default.
+        /// </summary>
+        public ts_DataDutyRosterPrintLayout DutyRosterPrintLayout =>
+            ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataDutyRosterPrintLayout_C, ts_DataDutyRosterPrintLayout>(DutyRosterPrintLayoutId);
     }
 
     public partial class ts_DataDepartment_C : ts_DataCollection<ts_DataDepartment>
@@ -67,5 +77,16 @@ namespace Jalbeno.DataClasses.Perso
         {
             Load("(@p0 OR NOT isinactive) AND ownergroupid IN (SELECT ownergroupid FROM ts_dataownergroup WHERE modul = @p1)", withInactive, modul);
         }
+    }
+
+    /// <summary>
+    /// Whose duty roster entries the users with a permission on a department enter: none through this way, the
+    /// persons their own, or all.
+    /// </summary>
+    public enum ts_PermissionDataEntry
+    {
+        None = 0,
+        OwnData = 1,
+        AllData = 2
     }
 }

@@ -51,6 +51,19 @@ namespace Jalbeno.DataClasses.Security
         public bool HasWriteRight => HasWritePermission == GroupRight.ReadWrite;
 
         public ts_DataOwnerGroup OwnerGroup => ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataOwnerGroup_C, ts_DataOwnerGroup>(OwnerGroupId);
+
+        /// <summary>
+        /// Values of <see cref="HasWritePermission"/> under their permission names.
+        /// </summary>
+        public static class ts_PermissionValue
+        {
+            public const GroupRight Denied = GroupRight.NoPermission;
+        }
+
+        /// <summary>
+        /// Further rights of the area as flags (e.g. a role's CastDataPermissions); 0 when none.
+        /// </summary>
+        public int OptionsFlag { get; set; }
     }
 
     public partial class ts_DataPermission_C : ts_DataCollection<ts_DataPermission>
@@ -71,6 +84,8 @@ namespace Jalbeno.DataClasses.Security
     {
         public int OwnerGroupId { get; set; }
         public string Name { get; set; }
+
+        public ts_Module Modul { get; set; }
     }
 
     public partial class ts_DataOwnerGroup_C : ts_DataCollection<ts_DataOwnerGroup>

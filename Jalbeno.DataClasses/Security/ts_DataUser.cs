@@ -46,6 +46,27 @@ namespace Jalbeno.DataClasses.Security
         {
             return ownerGroup == null ? null : GetUserGroup(ownerGroup.OwnerGroupId, permissionArea);
         }
+
+        /// <summary>
+        /// The person the user is, if any.
+        /// </summary>
+        public int? PersonId { get; set; }
+
+        /// <summary>
+        /// Whether the user has a permission on the travels of the owner group.
+        /// </summary>
+        public bool CanReadTravels(ts_DataOwnerGroup ownerGroup)
+        {
+            return GetUserGroup(ownerGroup, ts_DataPermission.ts_PermissionArea.Travel) != null;
+        }
+
+        /// <summary>
+        /// Whether the user may change the travels of the owner group.
+        /// </summary>
+        public bool CanWriteTravels(ts_DataOwnerGroup ownerGroup)
+        {
+            return GetUserGroup(ownerGroup, ts_DataPermission.ts_PermissionArea.Travel)?.HasWriteRight == true;
+        }
     }
 
     public partial class ts_DataUser_C : ts_DataCollection<ts_DataUser>
