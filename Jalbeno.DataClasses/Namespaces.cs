@@ -9,3 +9,4 @@ namespace Jalbeno.DataClasses.Security.Entities.Interfaces { internal static cla
 namespace Jalbeno.DataTypes { internal static class NamespaceMarker { } }
 namespace Jalbeno.DataTypes.Enums { internal static class NamespaceMarker { } }
 namespace Jalbeno.DataClasses.Util { internal static class NamespaceMarker { } }
+namespace Jalbeno.DataClasses.Data { internal static class NamespaceMarker { } }

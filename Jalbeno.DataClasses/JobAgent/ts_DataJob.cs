@@ -44,6 +44,3 @@ namespace Jalbeno.DataClasses.JobAgent
         }
     }
 }
-
-// Imported by JobService, which takes nothing from it.
-namespace Jalbeno.DataClasses.Data { internal static class NamespaceMarker { } }

@@ -46,9 +46,3 @@ namespace Jalbeno.Framework.Common
     public interface IServiceProxyWrapperFactory { }
     public class ServiceProxyWrapperFactory : IServiceProxyWrapperFactory { }
 }
-
-// Namespaces the code imports and takes nothing from.
-namespace Jalbeno.Framework.Composite.Unity { internal static class NamespaceMarker { } }
-namespace Jalbeno.Framework.Threading.Extentions { internal static class NamespaceMarker { } }
-namespace Jalbeno.Framework.Authentication.Entities.Interfaces { internal static class NamespaceMarker { } }
-namespace Jalbeno.Framework.TranslationService { internal static class NamespaceMarker { } }

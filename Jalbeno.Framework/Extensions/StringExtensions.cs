@@ -11,7 +11,3 @@ namespace Jalbeno.Framework.Extensions
         }
     }
 }
-
-// Namespaces the attachment services import and take nothing from.
-namespace Jalbeno.Framework.Guard { internal static class NamespaceMarker { } }
-namespace Jalbeno.Framework.Logging.Core { internal static class NamespaceMarker { } }
