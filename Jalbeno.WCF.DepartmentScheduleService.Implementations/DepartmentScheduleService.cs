@@ -188,13 +188,13 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
 
         private IEnumerable<ts_DataWorkArea> GetFilteredWorkAreas(int departmentId)
         {
-            var wa = GetWorkareaFilter(departmentId)
+            var workAreaIds = GetWorkareaFilter(departmentId)
                     .Where(f => f.IsSelected)
                     .Select(f => f.WorkAreaId)
                     .ToArray();
 
             return ts_evt.DataCache.GetDataByPrimaryKeysOrDefault<
-                ts_DataWorkArea_C, ts_DataWorkArea>(wa);
+                ts_DataWorkArea_C, ts_DataWorkArea>(workAreaIds);
         }
 
         public DepartmentScheduleData GetScheduleDataForContract(int contractId, Period period)
@@ -413,7 +413,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
 
             var existingCastLookup = new HashSet<int>(existingCastsWithShifts.Select(c => c.RoleId));
 
-            var possibleRoles = (IEnumerable<ts_DataRole>)availableRoles;
+            var possibleRoles = availableRoles;
             if (existingCastsWithShifts.Count > 0)
             {
                 possibleRoles = possibleRoles.Where(r => !existingCastLookup.Contains(r.RoleId));
@@ -464,7 +464,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
 
             var manageDataPermission = Enumerable.FirstOrDefault(
                 source: new ts_DataPermission_C(ts_evt.aktConnection,
-                    user, ts_DataPermission.ts_PermissionArea.Orhestra),
+                    user, ts_DataPermission.ts_PermissionArea.Orchester),
                 predicate: g => g.OwnerGroup == department.OwnerGroup);
 
             if (manageDataPermission == null || 
@@ -900,7 +900,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
             {
                 if (user.GetUserGroup(
                     ownerGroupId: department.OwnerGroupId,
-                    permissionArea: ts_DataPermission.ts_PermissionArea.Orhestra) == null)
+                    permissionArea: ts_DataPermission.ts_PermissionArea.Orchester) == null)
                 {
                     continue;
                 }

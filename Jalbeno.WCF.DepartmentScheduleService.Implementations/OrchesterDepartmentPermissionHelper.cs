@@ -19,16 +19,16 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         {
             var result = new DepartmentWithSecurityInfo {Name = department.Name, DepartmentId = department.DepartmentId};
 
-            var ownerGroup = GetFirstOrchesterPermissionGroup(user, department);
+            var userGroup = GetFirstOrchesterPermissionGroup(user, department);
 
             // Without a matching permission group the result carries only the name and id, with no
             // read or write rights.
-            if (ownerGroup == null)
+            if (userGroup == null)
                 return result;
 
             result.CanRead = true;
 
-            if (ownerGroup.HasWriteRight)
+            if (userGroup.HasWriteRight)
             {
                 result.CanWrite = true;
                 // Full write access makes every work area of the department manageable.
@@ -36,7 +36,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
             }
             else
             {
-                var orchesterSettings = GetOrchestraSecurityOptions(ownerGroup);
+                var orchesterSettings = GetOrchestraSecurityOptions(userGroup);
 
                 if (orchesterSettings != null)
                 {

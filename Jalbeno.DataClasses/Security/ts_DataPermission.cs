@@ -20,7 +20,6 @@ namespace Jalbeno.DataClasses.Security
         {
             Department = 1,
             Orchester = 2,
-            Orhestra = Orchester,
             Invoice = 3,
             Budget = 4,
             PersonenAttachments = 5,
