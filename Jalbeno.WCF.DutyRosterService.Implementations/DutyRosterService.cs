@@ -165,23 +165,23 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
         }
 
         private static bool FilterContract(
-            ts_DataContract n,
+            ts_DataContract contract,
             DatePeriod period,
             ts_DataUser user
         )
         {
-            if (n.OwnerGroup.Modul != ts_Module.Perso || !n.DatePeriod.OverlapsWith(period))
+            if (contract.OwnerGroup.Modul != ts_Module.Perso || !contract.DatePeriod.OverlapsWith(period))
             {
                 return false;
             }
 
-            var contractDepartment = n.GetContractDepartment(period);
+            var contractDepartment = contract.GetContractDepartment(period);
             if (contractDepartment == null)
             {
                 return false;
             }
 
-            return (int)contractDepartment.WorkArea.Department.PermissionDataEntry > 1
+            return contractDepartment.WorkArea.Department.PermissionDataEntry > ts_PermissionDataEntry.OwnData
                 || (
                     contractDepartment.CanCurrentUserWriteOwnData(user)
                     && contractDepartment.CanCurrentUserWriteOwnRegularData(user)
@@ -339,7 +339,7 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
         private DutyRosterEntryDTO CreateDutyRosterEntry(
             DutyDay dr,
-            IList<IDutyRosterEntryWarning> warning,
+            IList<IDutyRosterEntryWarning> warnings,
             bool isEditable
         ) =>
             new DutyRosterEntryDTO
@@ -348,10 +348,10 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
                 DutyRosterEntryId = dr.DutyRosterId,
                 OtherWorkingMinutes = dr.OtherWorkingMinutes,
                 RegularWorkingMinutes = dr.RegularWorkingTimeMinutes,
-                ValidationInfos = warning
-                    .Select(n => new ValidationInfoDTO(n.Text) { Priority = (byte)n.Priority })
+                ValidationInfos = warnings
+                    .Select(n => new ValidationInfoDTO(n.Text) { Priority = n.Priority })
                     .ToArray(),
-                ShiftEntries = GetShiftEntryDTO(dr, warning, isEditable).ToArray(),
+                ShiftEntries = GetShiftEntryDTO(dr, warnings, isEditable).ToArray(),
                 IsEditable = isEditable,
                 ContractId = dr.ContractId,
                 Note = dr.Note,
@@ -359,14 +359,14 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
         private IEnumerable<ShiftEntryDTO> GetShiftEntryDTO(
             IDataDienstplanEintrag dr,
-            IList<IDutyRosterEntryWarning> warning,
+            IList<IDutyRosterEntryWarning> warnings,
             bool isEditable
         )
         {
             DateTime? previousEndTime = null;
             foreach (var shift in dr.AllShifts())
             {
-                var workShiftDTO = CreateShiftEntryDTO(
+                var shiftEntryDTO = CreateShiftEntryDTO(
                     dr.Date,
                     dr.Contract?.ContractId,
                     shift,
@@ -374,67 +374,67 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
                     isEditable
                 );
                 previousEndTime = shift.End;
-                workShiftDTO.ValidationInfos = warning
+                shiftEntryDTO.ValidationInfos = warnings
                     .Where(w =>
                         w is DutyRosterEntryWarning dew
-                        && (dew.ShiftIndex == -1 || dew.ShiftIndex == ((int)shift.Shift) - 1)
+                        && (dew.ShiftIndex == -1 || dew.ShiftIndex == shift.Shift - 1)
                     )
-                    .Select(n => new ValidationInfoDTO(n.Text) { Priority = (byte)n.Priority })
+                    .Select(n => new ValidationInfoDTO(n.Text) { Priority = n.Priority })
                     .ToArray();
-                yield return workShiftDTO;
+                yield return shiftEntryDTO;
             }
         }
 
         private ShiftEntryDTO CreateShiftEntryDTO(
             DateTime date,
             int? contractId,
-            IShift n,
+            IShift shift,
             DateTime? previousEndTime,
             bool isEditable
         )
         {
-            var workShiftDTO = new ShiftEntryDTO
+            var shiftEntryDTO = new ShiftEntryDTO
             {
                 ContractId = contractId,
                 Date = date,
-                End = n.End,
-                Note = n.Note,
-                WorkingMinutes = n.WorkingMinutes,
-                BackColor = n.Colors.IsBackColorEmpty ? null : (Color?)n.Colors.BackColor,
-                ForeColor = n.Colors.IsForeColorEmpty ? null : n.Colors.ForeColor,
+                End = shift.End,
+                Note = shift.Note,
+                WorkingMinutes = shift.WorkingMinutes,
+                BackColor = shift.Colors.IsBackColorEmpty ? null : shift.Colors.BackColor,
+                ForeColor = shift.Colors.IsForeColorEmpty ? null : shift.Colors.ForeColor,
                 IsEditable = isEditable,
             };
 
-            if (n is WorkShift workShift)
+            if (shift is WorkShift workShift)
             {
-                workShiftDTO.ShiftEntryKey =
-                    "WS" + workShift.DailyEntry.DutyRosterId + "-" + (((int)n.Shift) - 1);
-                workShiftDTO.NoteBackColor = workShift.NoteColors.IsBackColorEmpty
+                shiftEntryDTO.ShiftEntryKey =
+                    "WS" + workShift.DailyEntry.DutyRosterId + "-" + (shift.Shift - 1);
+                shiftEntryDTO.NoteBackColor = workShift.NoteColors.IsBackColorEmpty
                     ? null
-                    : (Color?)workShift.NoteColors.BackColor;
-                workShiftDTO.NoteForeColor = workShift.NoteColors.IsForeColorEmpty
+                    : workShift.NoteColors.BackColor;
+                shiftEntryDTO.NoteForeColor = workShift.NoteColors.IsForeColorEmpty
                     ? null
-                    : (Color?)workShift.NoteColors.ForeColor;
-                workShiftDTO.ShiftTypeName = workShift.ShiftType?.Name;
-                workShiftDTO.ShiftTypeId = (workShift.ShiftType == null)
+                    : workShift.NoteColors.ForeColor;
+                shiftEntryDTO.ShiftTypeName = workShift.ShiftType?.Name;
+                shiftEntryDTO.ShiftTypeId = (workShift.ShiftType == null)
                     ? null
-                    : (int?)workShift.ShiftType.ShiftTypeId;
+                    : workShift.ShiftType.ShiftTypeId;
                 if (workShift.Start != null)
                 {
-                    workShiftDTO.Start = workShift.Start.Value;
+                    shiftEntryDTO.Start = workShift.Start.Value;
                 }
                 else
                 {
-                    workShiftDTO.Start = previousEndTime ?? date;
+                    shiftEntryDTO.Start = previousEndTime ?? date;
                 }
             }
-            else if (n is CastShift ct)
+            else if (shift is CastShift castShift)
             {
-                workShiftDTO.ShiftEntryKey = ct.Casts.JoinToString("_", cn => $"CS{cn.CastId}");
-                workShiftDTO.ActivityCastInformation = ct.DisplayString;
+                shiftEntryDTO.ShiftEntryKey = castShift.Casts.JoinToString("_", cn => $"CS{cn.CastId}");
+                shiftEntryDTO.ActivityCastInformation = castShift.DisplayString;
             }
 
-            return workShiftDTO;
+            return shiftEntryDTO;
         }
 
         private DutyDay CreateDutyRosterEntry(
@@ -451,7 +451,7 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
             {
                 dataEntry.Date = dr.Date;
             }
-            var userDienstplanEint = new DutyDay(dataEntry);
+            var dutyEntry = new DutyDay(dataEntry);
 
             if (dr.ContractId == null)
             {
@@ -475,10 +475,10 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
                     continue;
                 }
 
-                CreateWorkShift((WorkShift)dataEntry.WorkShifts[n], dr.ShiftEntries[n]);
+                CreateWorkShift(dataEntry.WorkShifts[n], dr.ShiftEntries[n]);
             }
 
-            return userDienstplanEint;
+            return dutyEntry;
         }
 
         private void CreateWorkShift(WorkShift target, ShiftEntryDTO source)
@@ -533,10 +533,10 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
         private DutyRosterEntryDTO Validate(DienstplanManager dpm, DutyDay dutyEntry)
         {
-            var warning = dpm.GetWarnings(dutyEntry.ContractDepartment, dutyEntry);
+            var warnings = dpm.GetWarnings(dutyEntry.ContractDepartment, dutyEntry);
 
             var canEdit = dpm.GetPermission(dutyEntry) == GroupRight.ReadWrite;
-            return CreateDutyRosterEntry(dutyEntry, warning, canEdit);
+            return CreateDutyRosterEntry(dutyEntry, warnings, canEdit);
         }
 
         public DutyRosterEntryDTO SaveDutyRosterEntry(DutyRosterEntryDTO entry)
@@ -550,13 +550,13 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             var contract = GetContractById(entry.ContractId.Value);
 
-            var userDienstplanEint = CreateDutyRosterEntry(entry, contract);
+            var dutyEntry = CreateDutyRosterEntry(entry, contract);
 
             var dpm = GetManagerByContract(contract, entry.Date, user);
 
-            dpm.Save(userDienstplanEint);
+            dpm.Save(dutyEntry);
 
-            return Validate(dpm, userDienstplanEint);
+            return Validate(dpm, dutyEntry);
         }
 
         private DutyDay GetDutyEntryByShiftDTO(
@@ -576,7 +576,7 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             dpm = GetManagerByContract(contract, shiftEntry.Date, user);
 
-            var userDienstplanEint = dpm.GetDienstplanEintrag(
+            var dutyEntry = dpm.GetDienstplanEintrag(
                 contract,
                 shiftEntry.Date,
                 forceReload: true
@@ -586,10 +586,10 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             if (shiftKey.IsNew)
             {
-                var emptyShift = userDienstplanEint.WorkShifts.FirstOrDefault(n => n.IsEmpty);
+                var emptyShift = dutyEntry.WorkShifts.FirstOrDefault(n => n.IsEmpty);
                 if (emptyShift != null)
                 {
-                    index = ((int)emptyShift.Shift) - 1;
+                    index = emptyShift.Shift - 1;
                 }
                 else
                 {
@@ -603,10 +603,10 @@ namespace Jalbeno.WCF.DutyRosterService.Implementations
 
             if (index >= 0)
             {
-                CreateWorkShift((WorkShift)userDienstplanEint.WorkShifts[index], shiftEntry);
+                CreateWorkShift(dutyEntry.WorkShifts[index], shiftEntry);
             }
 
-            return userDienstplanEint;
+            return dutyEntry;
         }
 
         public ShiftEntryDTO SaveShift(ShiftEntryDTO shiftEntry)

@@ -213,9 +213,9 @@ namespace Jalbeno.WCF.SchedulesService.Implementations
         /// <summary>
         /// Loads a plan without user filtering; First throws if no plan has this id.
         /// </summary>
-        public static PlanData LoadPlan(int planeId)
+        public static PlanData LoadPlan(int planId)
         {
-            var plan = new ts_DataPlanLayout_C(ts_evt.aktConnection, planeId).First();
+            var plan = new ts_DataPlanLayout_C(ts_evt.aktConnection, planId).First();
             var permissions = new ts_DataPlanLayoutPermission_C(ts_evt.aktConnection, new PlanPermissionSettingsFilter
             {
                 Plan = plan
