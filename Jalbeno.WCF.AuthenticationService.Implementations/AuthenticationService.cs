@@ -34,7 +34,7 @@ namespace Jalbeno.WCF.AuthenticationService.Implementations
                 return null;
             }
 
-            var options = new JalbenoDataServiceOptions((JalbenoDataServiceOptionsConfigurationSection)Settings.Default.DataServiceOptionsConfiguration);
+            var options = new JalbenoDataServiceOptions(Settings.Default.DataServiceOptionsConfiguration);
             var claims = new[] { new Claim(ClaimTypes.NameIdentifier, user.UserID.ToString()), new Claim(ClaimTypes.Name, user.LoginName) }
                 .Concat(user.MemberOfGroups.Select(g => new Claim(ClaimTypes.Role, g.LoginName)));
             var token = new JwtSecurityToken(options.Issuer, options.Audience, claims, DateTime.UtcNow, DateTime.UtcNow.Add(TokenLifetime),

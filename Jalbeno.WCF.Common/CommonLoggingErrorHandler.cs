@@ -20,8 +20,8 @@ namespace Jalbeno.WCF.Common
             }
             // Any other exception becomes a generic critical fault, so internal details stay in
             // the log.
-            FaultException<ServiceException> realException = new FaultException<ServiceException>(ExceptionManager.HandleException("Unknown internal service error. For details see log file.", true));
-            fault = Message.CreateMessage(version, realException.CreateMessageFault(), realException.Action);
+            FaultException<ServiceException> genericFault = new FaultException<ServiceException>(ExceptionManager.HandleException("Unknown internal service error. For details see log file.", true));
+            fault = Message.CreateMessage(version, genericFault.CreateMessageFault(), genericFault.Action);
         }
 
         public bool HandleError(Exception error)

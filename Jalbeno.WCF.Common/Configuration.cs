@@ -45,8 +45,8 @@ namespace Jalbeno.WCF.Common
 
             // Behaviors is keyed by type and rejects a second entry of the same type, so any
             // existing attribute is removed before ours is added.
-            var item = config.Description.Behaviors.FirstOrDefault(x => x is AspNetCompatibilityRequirementsAttribute);
-            if (item != null)
+            var existingAttribute = config.Description.Behaviors.FirstOrDefault(x => x is AspNetCompatibilityRequirementsAttribute);
+            if (existingAttribute != null)
             {
                 config.Description.Behaviors.Remove<AspNetCompatibilityRequirementsAttribute>();
             }
@@ -59,7 +59,7 @@ namespace Jalbeno.WCF.Common
 
             // Options are read from application settings on every call.
             var options = new JalbenoDataServiceOptions
-                ((JalbenoDataServiceOptionsConfigurationSection)Settings.Default.DataServiceOptionsConfiguration);
+                (Settings.Default.DataServiceOptionsConfiguration);
 
             // Custom mode lets the principal come from the authorization context set up by the JWT
             // manager, not from a Windows identity.

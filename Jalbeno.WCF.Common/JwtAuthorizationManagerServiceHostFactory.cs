@@ -40,7 +40,7 @@ namespace Jalbeno.WCF.Common
         {
             var options =
                 new JalbenoDataServiceOptions(
-                    (JalbenoDataServiceOptionsConfigurationSection) Settings.Default
+                    Settings.Default
                         .DataServiceOptionsConfiguration);
 
             var serviceAuthorizationManager = new JwtAuthorizationManager(options);

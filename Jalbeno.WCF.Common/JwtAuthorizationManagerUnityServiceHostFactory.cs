@@ -37,7 +37,7 @@ namespace Jalbeno.WCF.Common
 
         private ServiceAuthorizationManager InitializeServiceAuthorizationManager()
         {
-            var options = new JalbenoDataServiceOptions((JalbenoDataServiceOptionsConfigurationSection)Settings.Default.DataServiceOptionsConfiguration);
+            var options = new JalbenoDataServiceOptions(Settings.Default.DataServiceOptionsConfiguration);
 
             var serviceAuthorizationManager = new JwtAuthorizationManager(options);
 

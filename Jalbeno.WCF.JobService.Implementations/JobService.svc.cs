@@ -86,9 +86,7 @@ namespace Jalbeno.WCF.JobService.Implementations
 				throw new ApplicationException("SchedulerServiceAddress not configured.");
 			}
 
-			var binding = new NetTcpBinding();
-
-            return ServiceProxyFactory.Create<ISchedulerService>(binding, new EndpointAddress(url));
+			return ServiceProxyFactory.Create<ISchedulerService>(new NetTcpBinding(), new EndpointAddress(url));
 		}
 
 		/// <summary>
@@ -236,8 +234,8 @@ namespace Jalbeno.WCF.JobService.Implementations
 		private void ScheduleJob(ISchedulerService schedulerService, ts_DataJob job, string jobName)
 		{
 			ts_Serialization.TryDeserializeFromXmlString(job.TriggerSettings, out Contracts.DataContracts.TriggerSettings triggerSettings);
-			var jobAndTriggerInfo = m_mapper.Map<JobAgent.SchedulerService.Contracts.DataContracts.TriggerSettings>(triggerSettings);
-			schedulerService.ScheduleJob(jobName, job.JobTypeId, job.JobSettings, jobAndTriggerInfo);
+			var schedulerTriggerSettings = m_mapper.Map<JobAgent.SchedulerService.Contracts.DataContracts.TriggerSettings>(triggerSettings);
+			schedulerService.ScheduleJob(jobName, job.JobTypeId, job.JobSettings, schedulerTriggerSettings);
 		}
 
 		private static string GetJobName(ts_DataJob job)
