@@ -90,7 +90,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         /// <summary>
         /// Prüft, ob der angemeldete Anwender Schreibrechte auf eine Abteilung hat.
         /// </summary>
-        public static (bool hasReadRight, bool hasWriteRight) HasDutyRosterWritePermission(ts_DataUser user, ts_DataContract contract, Date date)
+        public static (bool hasWriteRight, bool hasFullWriteRight) HasDutyRosterWritePermission(ts_DataUser user, ts_DataContract contract, Date date)
         {
             // A contract with no department on the given date yields neither read nor write
             // rights.
@@ -106,7 +106,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
                 if (userGroup.HasWriteRight)
                     return (true, true);
 
-                // Without full write access, the "read" flag means write access through a matching
+                // Without full write access, the first flag means write access through a matching
                 // work area, and the second flag stays false, so callers treat this as partial
                 // rights.
                 return (HasWritePermission(userGroup, contract), false);
@@ -168,12 +168,12 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         /// </summary>
         public static bool UserCanDeleteCast(ts_DataUser user, ts_DataContract contract, Date date, CastStatusTypeSubType status)
         {
-            var (hasReadRight, hasWriteRight) = HasDutyRosterWritePermission(user, contract, date);
+            var (hasWriteRight, hasFullWriteRight) = HasDutyRosterWritePermission(user, contract, date);
 
-            if (hasWriteRight)
+            if (hasFullWriteRight)
                 return true;
 
-            if (hasReadRight)
+            if (hasWriteRight)
             {
                 if (status == CastStatusTypeSubType.NotCast)
                     return true;
