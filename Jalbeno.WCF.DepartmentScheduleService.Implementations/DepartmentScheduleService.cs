@@ -865,7 +865,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
             var castService = Dependency.Resolve<ICastService>();
             if (!permission.Item2)
             {
-                // UI Restrictions means no regular scheduling, but schedulung over a duty roster, so set cast status appropriate
+                // UI Restrictions means no regular scheduling, but scheduling over a duty roster, so set cast status appropriate
                 cast.CastStatus = castService.GetOrchestraCastStatusForRestrictedScheduler();
             }
             else

@@ -148,7 +148,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         }
 
         /// <summary>
-        /// Checks wether the current user can delete the cast.
+        /// Checks whether the current user can delete the cast.
         /// </summary>
         public static bool UserCanDeleteCast(ts_DataUser user, ts_DataContract contract, ts_DataCast cast)
         {
@@ -156,7 +156,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         }
 
         /// <summary>
-        /// Checks wether the current user can delete the cast.
+        /// Checks whether the current user can delete the cast.
         /// </summary>
         public static bool UserCanDeleteCast(ts_DataUser user, ts_DataContract contract, Cast cast, Date date)
         {
@@ -164,7 +164,7 @@ namespace Jalbeno.WCF.DepartmentScheduleService.Implementations
         }
 
         /// <summary>
-        /// Checks wether the current user can delete the cast.
+        /// Checks whether the current user can delete the cast.
         /// </summary>
         public static bool UserCanDeleteCast(ts_DataUser user, ts_DataContract contract, Date date, CastStatusTypeSubType status)
         {
