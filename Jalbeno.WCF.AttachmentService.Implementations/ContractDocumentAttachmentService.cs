@@ -284,7 +284,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         /// </summary>
         protected override ts_DataContractDocumentAttachment CreateNewAttachmentLink(ts_DataContractConfirmation attachmentParent, int attachmentId, int? attachmentOwnerId)
         {
-            var result = (ts_DataContractDocumentAttachment)ts_evt.DataCache.GetDataNew<ts_DataContractDocumentAttachment_C,ts_DataContractDocumentAttachment>();
+            var result = ts_evt.DataCache.GetDataNew<ts_DataContractDocumentAttachment_C,ts_DataContractDocumentAttachment>();
             result.AttachmentId = attachmentId;
             result.Note = null;
             result.ContractConfirmationId = attachmentParent.ContractConfirmationId;

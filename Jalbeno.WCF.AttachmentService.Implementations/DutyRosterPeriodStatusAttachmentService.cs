@@ -41,9 +41,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new GetDutyRosterPeriodStatusAttachmentResponse
                 {
                     Success = false,
@@ -51,7 +51,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 };
 
             OperationResult<(ts_DataDutyRosterPeriod DutyRosterPeriodStatus, ts_DataAttachment Attachment)> result =
-                GetAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusAttachmentId, user.ReturnValue, false, null);
+                GetAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusAttachmentId, userResult.ReturnValue, false, null);
 
             if (!result.Success)
                 return new GetDutyRosterPeriodStatusAttachmentResponse
@@ -71,9 +71,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new GetDutyRosterPeriodStatusAttachmentDataResponse
                 {
                     Success = false,
@@ -81,20 +81,20 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                     Stream = new MemoryStream()
                 };
 
-            OperationResult<Stream> stream = GetAttachmentData(request.DutyRosterPeriodStatusAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
+            OperationResult<Stream> attachmentDataResult = GetAttachmentData(request.DutyRosterPeriodStatusAttachmentId, userResult.ReturnValue, request.RangeFrom, request.RangeTo);
 
-            if (!stream.Success)
+            if (!attachmentDataResult.Success)
                 return new GetDutyRosterPeriodStatusAttachmentDataResponse
                 {
                     Success = false,
-                    Message = stream.Message,
+                    Message = attachmentDataResult.Message,
                     Stream = new MemoryStream()
                 };
 
             return new GetDutyRosterPeriodStatusAttachmentDataResponse
             {
                 Success = true,
-                Stream = stream.ReturnValue
+                Stream = attachmentDataResult.ReturnValue
             };
         }
 
@@ -102,9 +102,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new AddDutyRosterPeriodStatusAttachmentResponse
                 {
                     Success = false,
@@ -112,7 +112,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 };
 
             OperationResult<(ts_DataDutyRosterPeriod, ts_DataAttachment)> result =
-                AddAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusId, user.ReturnValue, request.FileName, request.Stream);
+                AddAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusId, userResult.ReturnValue, request.FileName, request.Stream);
             if (!result.Success)
                 return new AddDutyRosterPeriodStatusAttachmentResponse
                 {
@@ -131,9 +131,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new DeleteDutyRosterPeriodStatusAttachmentResponse
                 {
                     Success = false,
@@ -141,7 +141,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 };
 
 
-            OperationResult result = DeleteAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusAttachmentId, user.ReturnValue);
+            OperationResult result = DeleteAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusAttachmentId, userResult.ReturnValue);
 
             if (!result.Success)
                 return new DeleteDutyRosterPeriodStatusAttachmentResponse
@@ -160,9 +160,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new UpdateDutyRosterPeriodStatusAttachmentResponse
                 {
                     Success = false,
@@ -171,7 +171,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             OperationResult<(ts_DataDutyRosterPeriod, ts_DataAttachment)> result =
                 UpdateAttachmentAndAttachmentLink(request.DutyRosterPeriodStatusAttachment.DutyRosterPeriodStatusAttachmentId,
-                    user.ReturnValue,
+                    userResult.ReturnValue,
                     (attachment, attachmentLink) =>
                     {
                         attachment.AttachmentName = request.DutyRosterPeriodStatusAttachment.Name;
@@ -195,9 +195,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new UpdateDutyRosterPeriodStatusAttachmentDataResponse
                 {
                     Success = false,
@@ -206,7 +206,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
 
             OperationResult<(ts_DataDutyRosterPeriod DutyRosterPeriodStatus, ts_DataAttachment Attachment)> result =
-                UpdateAttachmentData(request.DutyRosterPeriodStatusAttachmentId, user.ReturnValue, request.FileName, request.Stream);
+                UpdateAttachmentData(request.DutyRosterPeriodStatusAttachmentId, userResult.ReturnValue, request.FileName, request.Stream);
 
             if (!result.Success)
                 return new UpdateDutyRosterPeriodStatusAttachmentDataResponse
@@ -226,9 +226,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            OperationResult<ts_DataUser> user = GetAuthenticatedUser();
+            OperationResult<ts_DataUser> userResult = GetAuthenticatedUser();
 
-            if (!user.Success)
+            if (!userResult.Success)
                 return new HasDutyRosterPeriodStatusAttachmentsResponse
                 {
                     Success = false,

@@ -7,11 +7,11 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
     public static class ImageCacheTools
     {
         [CanBeNull]
-        public static MemoryStream? GetImage(string cacheFilName)
+        public static MemoryStream? GetImage(string cacheFileName)
         {
-            if (File.Exists(cacheFilName))
+            if (File.Exists(cacheFileName))
             {
-                using var fileStream = new FileStream(cacheFilName, FileMode.Open, FileAccess.Read, FileShare.Read);
+                using var fileStream = new FileStream(cacheFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 var result = new MemoryStream();
                 fileStream.CopyTo(result);
                 fileStream.Close();

@@ -14,14 +14,14 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 return;
 
 
-            int val = BitConverter.ToUInt16(img.GetPropertyItem(ExifOrientationId)!.Value, 0);
+            int orientation = BitConverter.ToUInt16(img.GetPropertyItem(ExifOrientationId)!.Value, 0);
 
-            ExifRotate(img, val);
+            ExifRotate(img, orientation);
         }
 
-        private static void ExifRotate(Image img, int val)
+        private static void ExifRotate(Image img, int orientation)
         {
-            RotateFlipType rotateFlipType = GetRotateFlipType(val);
+            RotateFlipType rotateFlipType = GetRotateFlipType(orientation);
 
             if (rotateFlipType != RotateFlipType.RotateNoneFlipNone)
             {
@@ -30,24 +30,24 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             } 
         }
 
-        private static RotateFlipType GetRotateFlipType(int val)
+        private static RotateFlipType GetRotateFlipType(int orientation)
         {
             RotateFlipType result = RotateFlipType.RotateNoneFlipNone;
 
-            if (val == 3 || val == 4)
+            if (orientation == 3 || orientation == 4)
             {
                 result = RotateFlipType.Rotate180FlipNone;
             }
-            else if (val == 5 || val == 6)
+            else if (orientation == 5 || orientation == 6)
             {
                 result = RotateFlipType.Rotate90FlipNone;
             }
-            else if (val == 7 || val == 8)
+            else if (orientation == 7 || orientation == 8)
             {
                 result = RotateFlipType.Rotate270FlipNone;
             }
 
-            if (val == 2 || val == 4 || val == 5 || val == 7)
+            if (orientation == 2 || orientation == 4 || orientation == 5 || orientation == 7)
             {
                 result |= RotateFlipType.RotateNoneFlipX;
             }

@@ -64,9 +64,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             Jalbenov4Utilities.Initialize();
 
-            const string unkownUserMessage = "Unknown User."; 
+            const string unknownUserMessage = "Unknown User."; 
             var getUserResult = GetAuthenticatedUser();
-            if (getUserResult.Success == false) return new GetMeasureParticipationAttachmentDataResponse { Success = false, Message = unkownUserMessage, Stream = new System.IO.MemoryStream() };
+            if (getUserResult.Success == false) return new GetMeasureParticipationAttachmentDataResponse { Success = false, Message = unknownUserMessage, Stream = new System.IO.MemoryStream() };
 
             var openFileResult = GetAttachmentData(request.MeasureParticipationAttachmentId, getUserResult.ReturnValue, request.RangeFrom, request.RangeTo);
             if (openFileResult.Success == false) return new GetMeasureParticipationAttachmentDataResponse { Success = false, Message = openFileResult.Message, Stream = new System.IO.MemoryStream() };
@@ -129,11 +129,11 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             if (authenticateUserResult.Success == false) return new UpdateMeasureParticipationAttachmentResponse {Success = false, Message = "Unknown User."};
 
             var updateAttachmentLinkResult = UpdateAttachmentAndAttachmentLink(request.MeasureParticipationAttachment.MeasureParticipationAttachmentId, authenticateUserResult.ReturnValue,
-                (from, to) =>
+                (attachment, attachmentLink) =>
                 {
-                    from.AttachmentName = request.MeasureParticipationAttachment.Name;
-                    to.Note = request.MeasureParticipationAttachment.Note;
-                    to.Sort = request.MeasureParticipationAttachment.Sort;
+                    attachment.AttachmentName = request.MeasureParticipationAttachment.Name;
+                    attachmentLink.Note = request.MeasureParticipationAttachment.Note;
+                    attachmentLink.Sort = request.MeasureParticipationAttachment.Sort;
                 });
             if (updateAttachmentLinkResult.Success == false) return new UpdateMeasureParticipationAttachmentResponse {Success = false, Message = updateAttachmentLinkResult.Message};
 

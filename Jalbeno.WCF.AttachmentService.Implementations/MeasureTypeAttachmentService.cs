@@ -364,18 +364,18 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             return GetMeasureTypeAttachment(tuple.Item1, tuple.Item2);
         }
 
-        private static MeasureTypeAttachment GetMeasureTypeAttachment(ts_DataMeasureTypeAttachment MeasureTypeAttachment, ts_DataAttachment attachment)
+        private static MeasureTypeAttachment GetMeasureTypeAttachment(ts_DataMeasureTypeAttachment measureTypeAttachment, ts_DataAttachment attachment)
         {
             return new MeasureTypeAttachment
                        {
-                           MeasureTypeId = MeasureTypeAttachment.MeasureTypeId,
+                           MeasureTypeId = measureTypeAttachment.MeasureTypeId,
                            Name = attachment.AttachmentName,
-                           MeasureTypeAttachmentId = MeasureTypeAttachment.MeasureTypeAttachmentId,
-                           CreatedOn = ts_DateTime.Min(attachment.CreateAt, MeasureTypeAttachment.CreateAt),
-                           LastModifiedOn = ts_DateTime.Max(attachment.LastModified, MeasureTypeAttachment.LastModified),
+                           MeasureTypeAttachmentId = measureTypeAttachment.MeasureTypeAttachmentId,
+                           CreatedOn = ts_DateTime.Min(attachment.CreateAt, measureTypeAttachment.CreateAt),
+                           LastModifiedOn = ts_DateTime.Max(attachment.LastModified, measureTypeAttachment.LastModified),
                            FileLength = attachment.FileLength,
-                           Note = MeasureTypeAttachment.Note,
-                           Sort = MeasureTypeAttachment.Sort,
+                           Note = measureTypeAttachment.Note,
+                           Sort = measureTypeAttachment.Sort,
                            OriginalFileName = attachment.OriginalFileName
                        };
         }

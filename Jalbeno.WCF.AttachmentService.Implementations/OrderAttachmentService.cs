@@ -75,14 +75,14 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
                     Success = false, Message = "Unknown User."
                 };
 
-            var opAttachment = GetParentsAttachmentsAndAttachmentLinks(request.OrderId, opUser.ReturnValue);
-            if(!opAttachment.Success)
+            var opAttachments = GetParentsAttachmentsAndAttachmentLinks(request.OrderId, opUser.ReturnValue);
+            if(!opAttachments.Success)
                 return new GetOrderAttachmentsResponse {
-                    Success = false, Message = opAttachment.Message
+                    Success = false, Message = opAttachments.Message
                 };
 
             return new GetOrderAttachmentsResponse {
-                OrderAttachments = opAttachment.ReturnValue.Select(GetOrderAttachment).ToArray(), Success = true
+                OrderAttachments = opAttachments.ReturnValue.Select(GetOrderAttachment).ToArray(), Success = true
             };
         }
 
@@ -281,10 +281,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
             // if the cost center != null and it has a corresponding owning group -> read access for all users with read access to this group
             if(costCenter != null) {
                 // get all user groups with read access for budget
-                List<ts_DataOwnerGroup> userOwningGroup = user.UserGroups.Where(n => n.PermissionArea == ts_DataPermission.ts_PermissionArea.Budget).Select(n => n.OwnerGroup).ToList();
+                List<ts_DataOwnerGroup> userOwnerGroups = user.UserGroups.Where(n => n.PermissionArea == ts_DataPermission.ts_PermissionArea.Budget).Select(n => n.OwnerGroup).ToList();
 
                 // return true if we have an intersection of the user groups with read access and the groups associated with the cost center
-                if(costCenter.OwnerGroups.Intersect(userOwningGroup).Any())
+                if(costCenter.OwnerGroups.Intersect(userOwnerGroups).Any())
                     return OperationResult.Succeeded();
             }
 
@@ -317,10 +317,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
             // if the cost center != null and it has a corresponding owning group -> write access for all users with write access to this group
             if(costCenter != null) {
                 // get all user groups with write access for budget
-                List<ts_DataOwnerGroup> userOwningGroup = user.UserGroups.Where(n => n.PermissionArea == ts_DataPermission.ts_PermissionArea.Budget && n.HasWriteRight).Select(n => n.OwnerGroup).ToList();
+                List<ts_DataOwnerGroup> userOwnerGroups = user.UserGroups.Where(n => n.PermissionArea == ts_DataPermission.ts_PermissionArea.Budget && n.HasWriteRight).Select(n => n.OwnerGroup).ToList();
 
                 // return true if we have an intersection of the user groups with write access and the groups associated with the cost center
-                if(costCenter.OwnerGroups.Intersect(userOwningGroup).Any())
+                if(costCenter.OwnerGroups.Intersect(userOwnerGroups).Any())
                     return OperationResult.Succeeded();
             }
 

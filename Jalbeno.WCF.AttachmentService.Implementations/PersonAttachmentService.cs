@@ -468,10 +468,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         private static IEnumerable<ts_DataPersonAttachment> FilterLinksByReadPermission(IEnumerable<ts_DataPersonAttachment> attachmentLinks, ts_DataUser user)
         {
-            var userGroup = user.UserGroups
+            var groupPermissions = user.UserGroups
                 .Where(ug => ug.PermissionArea == ts_DataPermission.ts_PermissionArea.PersonenAttachments)
                 .ToDictionary(ug => ug.OwnerGroup, ug => ug.HasWritePermission);
-            attachmentLinks = attachmentLinks.Where(pa => CanReadAttachment(pa, userGroup));
+            attachmentLinks = attachmentLinks.Where(pa => CanReadAttachment(pa, groupPermissions));
             return attachmentLinks;
         }
 

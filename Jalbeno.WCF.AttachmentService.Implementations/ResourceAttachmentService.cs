@@ -148,20 +148,20 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // Resolves the link and its attachment, and applies the read permission check. A
             // failure message from this step is passed straight through to the client.
-            var tuple = GetAttachmentAndAttachmentLink(request.ResourceAttachmentId, user.ReturnValue);
-            if (!tuple.Success)
+            var getAttachmentResult = GetAttachmentAndAttachmentLink(request.ResourceAttachmentId, user.ReturnValue);
+            if (!getAttachmentResult.Success)
             {
                 result = new GetResourceAttachmentResponse
                 {
                     Success = false,
-                    Message = tuple.Message
+                    Message = getAttachmentResult.Message
                 };
                 return result;
             }
 
             result = new GetResourceAttachmentResponse
             {
-                ResourceAttachment = GetResourceAttachment(tuple.ReturnValue),
+                ResourceAttachment = GetResourceAttachment(getAttachmentResult.ReturnValue),
                 Success = true
             };
             return result;
@@ -186,20 +186,20 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // A ResourceId with no attachments is expected to succeed with an empty array rather
             // than fail.
-            var tuple = GetParentsAttachmentsAndAttachmentLinks(request.ResourceId, user.ReturnValue);
-            if (!tuple.Success)
+            var getAttachmentsResult = GetParentsAttachmentsAndAttachmentLinks(request.ResourceId, user.ReturnValue);
+            if (!getAttachmentsResult.Success)
             {
                 result = new GetResourceAttachmentsResponse
                 {
                     Success = false,
-                    Message = tuple.Message
+                    Message = getAttachmentsResult.Message
                 };
                 return result;
             }
 
             result = new GetResourceAttachmentsResponse
             {
-                ResourceAttachments = tuple.ReturnValue.Select(GetResourceAttachment).ToArray(),
+                ResourceAttachments = getAttachmentsResult.ReturnValue.Select(GetResourceAttachment).ToArray(),
                 Success = true
             };
             return result;
@@ -227,13 +227,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // RangeFrom and RangeTo are passed through unchanged so that only part of the file can
             // be read.
-            var stream = GetAttachmentData(request.ResourceAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
-            if (!stream.Success)
+            var getAttachmentDataResult = GetAttachmentData(request.ResourceAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
+            if (!getAttachmentDataResult.Success)
             {
                 result = new GetResourceAttachmentDataResponse
                 {
                     Success = false,
-                    Message = stream.Message,
+                    Message = getAttachmentDataResult.Message,
                     Stream = new System.IO.MemoryStream()
                 };
                 return result;
@@ -242,7 +242,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             result = new GetResourceAttachmentDataResponse
             {
                 Success = true,
-                Stream = stream.ReturnValue
+                Stream = getAttachmentDataResult.ReturnValue
             };
             return result;
         }
@@ -265,13 +265,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 return result;
             }
 
-            var stream = GetAttachmentThumbnail(request.ResourceAttachmentId, user.ReturnValue, request.Size, request.Portrait);
-            if (!stream.Success)
+            var getThumbnailResult = GetAttachmentThumbnail(request.ResourceAttachmentId, user.ReturnValue, request.Size, request.Portrait);
+            if (!getThumbnailResult.Success)
             {
                 result = new GetResourceAttachmentDataResponse
                 {
                     Success = false,
-                    Message = stream.Message,
+                    Message = getThumbnailResult.Message,
                     Stream = new System.IO.MemoryStream()
                 };
                 return result;
@@ -280,7 +280,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             result = new GetResourceAttachmentDataResponse
             {
                 Success = true,
-                Stream = stream.ReturnValue
+                Stream = getThumbnailResult.ReturnValue
             };
             return result;
         }
@@ -303,11 +303,11 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             }
 
             // Null is passed as the owner id, which CreateNewAttachmentLink ignores anyway.
-            var tuple = AddAttachmentAndAttachmentLink(request.ResourceId, user.ReturnValue, request.FileName, request.Stream, null);
-            if (!tuple.Success)
+            var addAttachmentResult = AddAttachmentAndAttachmentLink(request.ResourceId, user.ReturnValue, request.FileName, request.Stream, null);
+            if (!addAttachmentResult.Success)
             {
-                // Any failure is reported with a fixed message, so the cause inside tuple.Message
-                // is not returned to the client.
+                // Any failure is reported with a fixed message, so the cause inside
+                // addAttachmentResult.Message is not returned to the client.
                 result = new AddResourceAttachmentResponse
                 {
                     Success = false,
@@ -319,7 +319,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             result = new AddResourceAttachmentResponse
             {
                 Success = true,
-                ResourceAttachment = GetResourceAttachment(tuple.ReturnValue)
+                ResourceAttachment = GetResourceAttachment(addAttachmentResult.ReturnValue)
             };
             return result;
         }
@@ -341,13 +341,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 return result;
             }
 
-            var success = DeleteAttachmentAndAttachmentLink(request.ResourceAttachmentId, user.ReturnValue);
-            if (!success.Success)
+            var deleteAttachmentResult = DeleteAttachmentAndAttachmentLink(request.ResourceAttachmentId, user.ReturnValue);
+            if (!deleteAttachmentResult.Success)
             {
                 result = new DeleteResourceAttachmentResponse
                 {
                     Success = false,
-                    Message = success.Message
+                    Message = deleteAttachmentResult.Message
                 };
                 return result;
             }
@@ -376,13 +376,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             }
 
             // Removes every attachment of the resource in a single call.
-            var success = DeleteAllAttachments(request.ResourceId, user.ReturnValue);
-            if (!success.Success)
+            var deleteAttachmentsResult = DeleteAllAttachments(request.ResourceId, user.ReturnValue);
+            if (!deleteAttachmentsResult.Success)
             {
                 result = new DeleteResourceAttachmentsResponse
                 {
                     Success = false,
-                    Message = success.Message
+                    Message = deleteAttachmentsResult.Message
                 };
                 return result;
             }
@@ -414,19 +414,19 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             // The callback overwrites the name, the note and the sort order together. Fields
             // omitted from the request are therefore written as null or default, not left
             // unchanged.
-            var tuple = UpdateAttachmentAndAttachmentLink(request.ResourceAttachment.ResourceAttachmentId, user.ReturnValue, (attachment, attachmentLink) =>
+            var updateAttachmentResult = UpdateAttachmentAndAttachmentLink(request.ResourceAttachment.ResourceAttachmentId, user.ReturnValue, (attachment, attachmentLink) =>
             {
                 attachment.AttachmentName = request.ResourceAttachment.Name;
                 attachmentLink.Note = request.ResourceAttachment.Note;
                 attachmentLink.Sort = request.ResourceAttachment.Sort;
             });
 
-            if (!tuple.Success)
+            if (!updateAttachmentResult.Success)
             {
                 result = new UpdateResourceAttachmentResponse
                 {
                     Success = false,
-                    Message = tuple.Message
+                    Message = updateAttachmentResult.Message
                 };
                 return result;
             }
@@ -434,7 +434,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             result = new UpdateResourceAttachmentResponse
             {
                 Success = true,
-                ResourceAttachment = GetResourceAttachment(tuple.ReturnValue)
+                ResourceAttachment = GetResourceAttachment(updateAttachmentResult.ReturnValue)
             };
             return result;
         }
@@ -458,13 +458,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // Replaces the stored file content behind an existing link. The link id stays the
             // same.
-            var tuple = UpdateAttachmentData(request.ResourceAttachmentId, user.ReturnValue, request.FileName, request.Stream);
-            if (!tuple.Success)
+            var updateAttachmentDataResult = UpdateAttachmentData(request.ResourceAttachmentId, user.ReturnValue, request.FileName, request.Stream);
+            if (!updateAttachmentDataResult.Success)
             {
                 result = new UpdateResourceAttachmentDataResponse
                 {
                     Success = false,
-                    Message = tuple.Message
+                    Message = updateAttachmentDataResult.Message
                 };
                 return result;
             }
@@ -472,7 +472,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             result = new UpdateResourceAttachmentDataResponse
             {
                 Success = true,
-                ResourceAttachment = GetResourceAttachment(tuple.ReturnValue)
+                ResourceAttachment = GetResourceAttachment(updateAttachmentDataResult.ReturnValue)
             };
             return result;
         }
@@ -496,13 +496,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // No user is passed here, so this check does not go through CanReadAttachmentLinks.
             // Only authentication is required.
-            var hasAttachments = AttachmentParentHasAttachments(request.ResourceId);
-            if (!hasAttachments.Success)
+            var hasAttachmentsResult = AttachmentParentHasAttachments(request.ResourceId);
+            if (!hasAttachmentsResult.Success)
             {
                 result = new HasResourceAttachmentsResponse
                 {
                     Success = false,
-                    Message = hasAttachments.Message
+                    Message = hasAttachmentsResult.Message
                 };
                 return result;
             }
@@ -510,7 +510,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             result = new HasResourceAttachmentsResponse
             {
                 Success = true,
-                HasAttachments = hasAttachments.ReturnValue
+                HasAttachments = hasAttachmentsResult.ReturnValue
             };
             return result;
         }

@@ -134,13 +134,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
                 return new GetResourceContainerAttachmentResponse { Success = false, Message = "Unknown User." };
             }
 
-            var resourceContainerAttachmentTuple = GetAttachmentAndAttachmentLink(request.ResourceContainerAttachmentId, user.ReturnValue);
+            var getAttachmentResult = GetAttachmentAndAttachmentLink(request.ResourceContainerAttachmentId, user.ReturnValue);
 
-            if (!resourceContainerAttachmentTuple.Success) {
-                return new GetResourceContainerAttachmentResponse { Success = false, Message = resourceContainerAttachmentTuple.Message };
+            if (!getAttachmentResult.Success) {
+                return new GetResourceContainerAttachmentResponse { Success = false, Message = getAttachmentResult.Message };
             }
 
-            return new GetResourceContainerAttachmentResponse { ResourceContainerAttachment = GetResourceContainerAttachment(resourceContainerAttachmentTuple.ReturnValue), Success = true };
+            return new GetResourceContainerAttachmentResponse { ResourceContainerAttachment = GetResourceContainerAttachment(getAttachmentResult.ReturnValue), Success = true };
         }
 
         public GetResourceContainerAttachmentsResponse GetResourceContainerAttachments(GetResourceContainerAttachmentsRequest request) {
@@ -153,13 +153,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
             }
 
 
-            var resourceContainerAttachmentsTuple = GetParentsAttachmentsAndAttachmentLinks(request.ResourceContainerId, user.ReturnValue);
+            var getAttachmentsResult = GetParentsAttachmentsAndAttachmentLinks(request.ResourceContainerId, user.ReturnValue);
 
-            if (!resourceContainerAttachmentsTuple.Success) {
-                return new GetResourceContainerAttachmentsResponse { Success = false, Message = resourceContainerAttachmentsTuple.Message };
+            if (!getAttachmentsResult.Success) {
+                return new GetResourceContainerAttachmentsResponse { Success = false, Message = getAttachmentsResult.Message };
             }
 
-            return new GetResourceContainerAttachmentsResponse { ResourceContainerAttachments = resourceContainerAttachmentsTuple.ReturnValue.Select(GetResourceContainerAttachment).ToArray(), Success = true };
+            return new GetResourceContainerAttachmentsResponse { ResourceContainerAttachments = getAttachmentsResult.ReturnValue.Select(GetResourceContainerAttachment).ToArray(), Success = true };
         }
 
         public GetResourceContainerAttachmentDataResponse GetResourceContainerAttachmentData(GetResourceContainerAttachmentDataRequest request) {
@@ -175,13 +175,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
 
             // RangeFrom and RangeTo are passed on unchanged, so partial reads follow whatever the
             // base class does with them.
-            var attachmentStreamTuple = GetAttachmentData(request.ResourceContainerAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
+            var getAttachmentDataResult = GetAttachmentData(request.ResourceContainerAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
 
-            if (!attachmentStreamTuple.Success) {
-                return new GetResourceContainerAttachmentDataResponse { Success = false, Message = attachmentStreamTuple.Message, Stream = new MemoryStream() };
+            if (!getAttachmentDataResult.Success) {
+                return new GetResourceContainerAttachmentDataResponse { Success = false, Message = getAttachmentDataResult.Message, Stream = new MemoryStream() };
             }
 
-            return new GetResourceContainerAttachmentDataResponse { Success = true, Stream = attachmentStreamTuple.ReturnValue };
+            return new GetResourceContainerAttachmentDataResponse { Success = true, Stream = getAttachmentDataResult.ReturnValue };
         }
 
         public AddResourceContainerAttachmentResponse AddResourceContainerAttachment(AddResourceContainerAttachmentRequest request) {
@@ -193,15 +193,15 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
                 return new AddResourceContainerAttachmentResponse { Success = false, Message = "Unknown User." };
             }
 
-            var resourceContainerAttachment = AddAttachmentAndAttachmentLink(request.ResourceContainerId, user.ReturnValue, request.FileName, request.Stream);
+            var addAttachmentResult = AddAttachmentAndAttachmentLink(request.ResourceContainerId, user.ReturnValue, request.FileName, request.Stream);
 
-            if (!resourceContainerAttachment.Success) {
+            if (!addAttachmentResult.Success) {
                 // The detailed failure message is replaced by a fixed text here, unlike the other
                 // operations, which pass theirs through.
                 return new AddResourceContainerAttachmentResponse { Success = false, Message = "AddAttachment Failed" };
             }
 
-            return new AddResourceContainerAttachmentResponse { Success = true, ResourceContainerAttachment = GetResourceContainerAttachment(resourceContainerAttachment.ReturnValue) };
+            return new AddResourceContainerAttachmentResponse { Success = true, ResourceContainerAttachment = GetResourceContainerAttachment(addAttachmentResult.ReturnValue) };
         }
 
         public DeleteResourceContainerAttachmentResponse DeleteResourceContainerAttachment(DeleteResourceContainerAttachmentRequest request) {
@@ -252,18 +252,18 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
             // Only name, note, sort and object container are copied from the request; the parent
             // container and the file data stay as stored, and file content is changed only through
             // UpdateResourceContainerAttachmentData.
-            var resourceContainerAttachment = UpdateAttachmentAndAttachmentLink(request.ResourceContainerAttachment.ResourceContainerAttachmentId, user.ReturnValue, (attachment, attachmentLink) => {
+            var updateAttachmentResult = UpdateAttachmentAndAttachmentLink(request.ResourceContainerAttachment.ResourceContainerAttachmentId, user.ReturnValue, (attachment, attachmentLink) => {
                 attachment.AttachmentName = request.ResourceContainerAttachment.Name;
                 attachmentLink.Note = request.ResourceContainerAttachment.Note;
                 attachmentLink.Sort = request.ResourceContainerAttachment.Sort;
                 attachmentLink.ResourceObjectContainerId = request.ResourceContainerAttachment.ResourceObjectContainerId;
             });
 
-            if (!resourceContainerAttachment.Success) {
-                return new UpdateResourceContainerAttachmentResponse { Success = false, Message = resourceContainerAttachment.Message };
+            if (!updateAttachmentResult.Success) {
+                return new UpdateResourceContainerAttachmentResponse { Success = false, Message = updateAttachmentResult.Message };
             }
 
-            return new UpdateResourceContainerAttachmentResponse { Success = true, ResourceContainerAttachment = GetResourceContainerAttachment(resourceContainerAttachment.ReturnValue) };
+            return new UpdateResourceContainerAttachmentResponse { Success = true, ResourceContainerAttachment = GetResourceContainerAttachment(updateAttachmentResult.ReturnValue) };
         }
 
         public UpdateResourceContainerAttachmentDataResponse UpdateResourceContainerAttachmentData(UpdateResourceContainerAttachmentDataRequest request) {
@@ -275,13 +275,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
                 return new UpdateResourceContainerAttachmentDataResponse { Success = false, Message = "Unknown User." };
             }
 
-            var resourceContainerAttachment = UpdateAttachmentData(request.ResourceContainerAttachmentId, user.ReturnValue, request.FileName, request.Stream);
+            var updateAttachmentDataResult = UpdateAttachmentData(request.ResourceContainerAttachmentId, user.ReturnValue, request.FileName, request.Stream);
 
-            if (!resourceContainerAttachment.Success) {
-                return new UpdateResourceContainerAttachmentDataResponse { Success = false, Message = resourceContainerAttachment.Message };
+            if (!updateAttachmentDataResult.Success) {
+                return new UpdateResourceContainerAttachmentDataResponse { Success = false, Message = updateAttachmentDataResult.Message };
             }
 
-            return new UpdateResourceContainerAttachmentDataResponse { Success = true, ResourceContainerAttachment = GetResourceContainerAttachment(resourceContainerAttachment.ReturnValue) };
+            return new UpdateResourceContainerAttachmentDataResponse { Success = true, ResourceContainerAttachment = GetResourceContainerAttachment(updateAttachmentDataResult.ReturnValue) };
         }
 
         public HasResourceContainerAttachmentsResponse HasResourceContainerAttachments(HasResourceContainerAttachmentsRequest request) {
@@ -295,13 +295,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
 
             // The user is only checked for being known; no container permission is checked before
             // answering whether attachments exist.
-            var attachmentParentHasAttachments = AttachmentParentHasAttachments(request.ResourceContainerId);
+            var hasAttachmentsResult = AttachmentParentHasAttachments(request.ResourceContainerId);
 
-            if (!attachmentParentHasAttachments.Success) {
-                return new HasResourceContainerAttachmentsResponse { Success = false, Message = attachmentParentHasAttachments.Message };
+            if (!hasAttachmentsResult.Success) {
+                return new HasResourceContainerAttachmentsResponse { Success = false, Message = hasAttachmentsResult.Message };
             }
 
-            return new HasResourceContainerAttachmentsResponse { Success = true, HasAttachments = attachmentParentHasAttachments.ReturnValue };
+            return new HasResourceContainerAttachmentsResponse { Success = true, HasAttachments = hasAttachmentsResult.ReturnValue };
         }
         #endregion
 
@@ -351,15 +351,15 @@ namespace Jalbeno.WCF.AttachmentService.Implementations {
             }
 
             // Size and Portrait are handed on to the thumbnail generation unchanged.
-            var attachmentStreamTuple = GetAttachmentThumbnail(request.ResourceContainerAttachmentId, user.ReturnValue, request.Size, request.Portrait);
+            var getThumbnailResult = GetAttachmentThumbnail(request.ResourceContainerAttachmentId, user.ReturnValue, request.Size, request.Portrait);
 
-            if (!attachmentStreamTuple.Success) {
+            if (!getThumbnailResult.Success) {
                 // An empty stream is returned on failure for the same reason as with the full
                 // data.
-                return new GetResourceAttachmentDataResponse { Success = false, Message = attachmentStreamTuple.Message, Stream = new MemoryStream() };
+                return new GetResourceAttachmentDataResponse { Success = false, Message = getThumbnailResult.Message, Stream = new MemoryStream() };
             }
 
-            return new GetResourceAttachmentDataResponse { Success = true, Stream = attachmentStreamTuple.ReturnValue };
+            return new GetResourceAttachmentDataResponse { Success = true, Stream = getThumbnailResult.ReturnValue };
         }
     }
 

@@ -44,21 +44,19 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             // The row is taken from the data cache's factory rather than constructed directly, so
             // it belongs to the collection type the base class expects.
-            var external = ts_evt.DataCache.GetDataNew<ts_DataRoleJobStepAttachment_C, ts_DataRoleJobStepAttachment>();
-            external.AttachmentId = attachmentId;
-            external.Note = null;
-            external.RoleJobStepId = attachmentParent.RoleJobStepId;
+            var attachmentLink = ts_evt.DataCache.GetDataNew<ts_DataRoleJobStepAttachment_C, ts_DataRoleJobStepAttachment>();
+            attachmentLink.AttachmentId = attachmentId;
+            attachmentLink.Note = null;
+            attachmentLink.RoleJobStepId = attachmentParent.RoleJobStepId;
 
-            return external;
+            return attachmentLink;
         }
 
         protected override ts_DataRoleJobStep GetAttachmentParent(ts_DataRoleJobStepAttachment attachmentLink)
         {
             // Resolves the step through the collection query. If the step no longer exists,
             // FirstOrDefault yields null.
-            var parent = new ts_DataRoleJobStep_C(ts_evt.aktConnection, attachmentLink.RoleJobStepId);
-
-            return parent.FirstOrDefault();
+            return new ts_DataRoleJobStep_C(ts_evt.aktConnection, attachmentLink.RoleJobStepId).FirstOrDefault();
         }
 
         protected override int GetAttachmentId(ts_DataRoleJobStepAttachment attachmentLink)
@@ -132,18 +130,14 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         {
             // Returns null for an unknown id, as the CanBeNull annotation declares. Callers must
             // check before asking for permissions.
-            var parent = new ts_DataRoleJobStep_C(ts_evt.aktConnection, attachmentParentId);
-
-            return parent.FirstOrDefault();
+            return new ts_DataRoleJobStep_C(ts_evt.aktConnection, attachmentParentId).FirstOrDefault();
         }
 
         protected override IEnumerable<ts_DataRoleJobStep> GetAttachmentParents(int[] attachmentParentIds)
         {
             // Unknown ids simply produce no element, so the result can be shorter than the input
             // array.
-            var parent = new ts_DataRoleJobStep_C(ts_evt.aktConnection, attachmentParentIds);
-
-            return parent;
+            return new ts_DataRoleJobStep_C(ts_evt.aktConnection, attachmentParentIds);
         }
 
         protected override IEnumerable<ts_DataRoleJobStepAttachment> GetAttachmentLinks(ts_DataRoleJobStep attachmentParent,
@@ -180,13 +174,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             if (!user.Success)
                 return new GetRoleJobStepAttachmentResponse { Success = false, Message = user.Message };
 
-            var tuple = GetAttachmentAndAttachmentLink(request.RoleJobStepAttachmentId, user.ReturnValue);
-            if (!tuple.Success)
-                return new GetRoleJobStepAttachmentResponse { Success = false, Message = tuple.Message };
+            var getAttachmentResult = GetAttachmentAndAttachmentLink(request.RoleJobStepAttachmentId, user.ReturnValue);
+            if (!getAttachmentResult.Success)
+                return new GetRoleJobStepAttachmentResponse { Success = false, Message = getAttachmentResult.Message };
 
             return new GetRoleJobStepAttachmentResponse
             {
-                RoleJobStepAttachment = GetRoleJobStepAttachment(tuple.ReturnValue),
+                RoleJobStepAttachment = GetRoleJobStepAttachment(getAttachmentResult.ReturnValue),
                 Success = true
             };
         }
@@ -199,13 +193,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             if (!user.Success)
                 return new GetRoleJobStepAttachmentsResponse { Success = false, Message = user.Message };
 
-            var tuples = GetParentsAttachmentsAndAttachmentLinks(request.RoleJobStepId, user.ReturnValue);
-            if (!tuples.Success)
-                return new GetRoleJobStepAttachmentsResponse { Success = false, Message = tuples.Message };
+            var getAttachmentsResult = GetParentsAttachmentsAndAttachmentLinks(request.RoleJobStepId, user.ReturnValue);
+            if (!getAttachmentsResult.Success)
+                return new GetRoleJobStepAttachmentsResponse { Success = false, Message = getAttachmentsResult.Message };
 
             return new GetRoleJobStepAttachmentsResponse
             {
-                RoleJobStepAttachments = tuples.ReturnValue.Select(GetRoleJobStepAttachment).ToArray(),
+                RoleJobStepAttachments = getAttachmentsResult.ReturnValue.Select(GetRoleJobStepAttachment).ToArray(),
                 Success = true
             };
         }
@@ -227,19 +221,19 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // RangeFrom and RangeTo are passed through unchanged, so partial downloads are handled
             // entirely by the base class.
-            var attachment = GetAttachmentData(request.RoleJobStepAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
-            if (!attachment.Success)
+            var getAttachmentDataResult = GetAttachmentData(request.RoleJobStepAttachmentId, user.ReturnValue, request.RangeFrom, request.RangeTo);
+            if (!getAttachmentDataResult.Success)
                 return new GetRoleJobStepAttachmentDataResponse()
                 {
                     Success = false,
-                    Message = attachment.Message,
+                    Message = getAttachmentDataResult.Message,
                     Stream = new MemoryStream()
                 };
 
             return new GetRoleJobStepAttachmentDataResponse()
             {
                 Success = true,
-                Stream = attachment.ReturnValue
+                Stream = getAttachmentDataResult.ReturnValue
             };
         }
 
@@ -253,14 +247,14 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // The caller's stream and file name go straight to the base class, which stores the
             // file and creates the link through CreateNewAttachmentLink.
-            var tuple = AddAttachmentAndAttachmentLink(request.RoleJobStepId, user.ReturnValue, request.FileName, request.Stream);
-            if (!tuple.Success)
-                return new AddRoleJobStepAttachmentResponse { Success = false, Message = tuple.Message };
+            var addAttachmentResult = AddAttachmentAndAttachmentLink(request.RoleJobStepId, user.ReturnValue, request.FileName, request.Stream);
+            if (!addAttachmentResult.Success)
+                return new AddRoleJobStepAttachmentResponse { Success = false, Message = addAttachmentResult.Message };
 
             return new AddRoleJobStepAttachmentResponse
             {
                 Success = true,
-                RoleJobStepAttachment = GetRoleJobStepAttachment(tuple.ReturnValue),
+                RoleJobStepAttachment = GetRoleJobStepAttachment(addAttachmentResult.ReturnValue),
             };
         }
 
@@ -311,7 +305,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // The lambda receives both rows. The display name lives on the shared attachment,
             // while note and sort belong to this step's link.
-            var tuple = UpdateAttachmentAndAttachmentLink(request.RoleJobStepAttachment.RoleJobStepAttachmentId, user.ReturnValue,
+            var updateAttachmentResult = UpdateAttachmentAndAttachmentLink(request.RoleJobStepAttachment.RoleJobStepAttachmentId, user.ReturnValue,
 (attachment, attachmentLink) =>
                 {
                     attachment.AttachmentName = request.RoleJobStepAttachment.Name;
@@ -319,13 +313,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                     attachmentLink.Note = request.RoleJobStepAttachment.Note;
                     attachmentLink.Sort = request.RoleJobStepAttachment.Sort;
                 });
-            if (!tuple.Success)
-                return new UpdateRoleJobStepAttachmentResponse { Success = false, Message = tuple.Message };
+            if (!updateAttachmentResult.Success)
+                return new UpdateRoleJobStepAttachmentResponse { Success = false, Message = updateAttachmentResult.Message };
 
             return new UpdateRoleJobStepAttachmentResponse
             {
                 Success = true,
-                RoleJobStepAttachment = GetRoleJobStepAttachment(tuple.ReturnValue),
+                RoleJobStepAttachment = GetRoleJobStepAttachment(updateAttachmentResult.ReturnValue),
             };
         }
 
@@ -339,14 +333,14 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
             // This replaces only the stored content and file name; note and sort on the link are
             // kept.
-            var tuple = UpdateAttachmentData(request.RoleJobStepAttachmentId, user.ReturnValue, request.FileName, request.Stream);
-            if (!tuple.Success)
-                return new UpdateRoleJobStepAttachmentDataResponse { Success = false, Message = tuple.Message };
+            var updateAttachmentDataResult = UpdateAttachmentData(request.RoleJobStepAttachmentId, user.ReturnValue, request.FileName, request.Stream);
+            if (!updateAttachmentDataResult.Success)
+                return new UpdateRoleJobStepAttachmentDataResponse { Success = false, Message = updateAttachmentDataResult.Message };
 
             return new UpdateRoleJobStepAttachmentDataResponse
             {
                 Success = true,
-                RoleJobStepAttachment = GetRoleJobStepAttachment(tuple.ReturnValue),
+                RoleJobStepAttachment = GetRoleJobStepAttachment(updateAttachmentDataResult.ReturnValue),
             };
         }
 

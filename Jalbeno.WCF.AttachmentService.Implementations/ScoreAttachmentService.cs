@@ -43,10 +43,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new GetScoreAttachmentResponse { Success = false, Message = "Unknown User." };
-            var attachment = GetAttachmentAndAttachmentLink(request.ScoreAttachmentId, user.ReturnValue);
-            if (!attachment.Success)
-                return new GetScoreAttachmentResponse { Success = false, Message = attachment.Message };
-            return new GetScoreAttachmentResponse { ScoreAttachment = GetScoreAttachment(attachment.ReturnValue), Success = true };
+            var getAttachmentResult = GetAttachmentAndAttachmentLink(request.ScoreAttachmentId, user.ReturnValue);
+            if (!getAttachmentResult.Success)
+                return new GetScoreAttachmentResponse { Success = false, Message = getAttachmentResult.Message };
+            return new GetScoreAttachmentResponse { ScoreAttachment = GetScoreAttachment(getAttachmentResult.ReturnValue), Success = true };
 
         }
 
@@ -58,10 +58,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new GetScoreAttachmentsResponse { Success = false, Message = "Unknown User." };
-            var attachments = GetParentsAttachmentsAndAttachmentLinks(request.ScoreId, user.ReturnValue);
-            if (!attachments.Success)
-                return new GetScoreAttachmentsResponse { Success = false, Message = attachments.Message };
-            return new GetScoreAttachmentsResponse { ScoreAttachments = attachments.ReturnValue.Select(GetScoreAttachment).ToArray(), Success = true };
+            var getAttachmentsResult = GetParentsAttachmentsAndAttachmentLinks(request.ScoreId, user.ReturnValue);
+            if (!getAttachmentsResult.Success)
+                return new GetScoreAttachmentsResponse { Success = false, Message = getAttachmentsResult.Message };
+            return new GetScoreAttachmentsResponse { ScoreAttachments = getAttachmentsResult.ReturnValue.Select(GetScoreAttachment).ToArray(), Success = true };
         }
 
 
@@ -78,10 +78,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new GetScoreAttachmentDataResponse { Success = false, Message = "Unknown User.", Stream = new MemoryStream() };
-            var attachment = GetAttachmentData(request.ScoreAttachmentId, user.ReturnValue);
-            if (!attachment.Success)
-                return new GetScoreAttachmentDataResponse { Success = false, Message = attachment.Message, Stream = new MemoryStream() };
-            return new GetScoreAttachmentDataResponse { Success = true, Stream = attachment.ReturnValue };
+            var getAttachmentDataResult = GetAttachmentData(request.ScoreAttachmentId, user.ReturnValue);
+            if (!getAttachmentDataResult.Success)
+                return new GetScoreAttachmentDataResponse { Success = false, Message = getAttachmentDataResult.Message, Stream = new MemoryStream() };
+            return new GetScoreAttachmentDataResponse { Success = true, Stream = getAttachmentDataResult.ReturnValue };
         }
 
 
@@ -91,10 +91,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new AddScoreAttachmentResponse { Success = false, Message = "Unknown User." };
-            var addAttachment = AddAttachmentAndAttachmentLink(request.ScoreId, user.ReturnValue, request.FileName, request.Stream);
-            if (!addAttachment.Success)
+            var addAttachmentResult = AddAttachmentAndAttachmentLink(request.ScoreId, user.ReturnValue, request.FileName, request.Stream);
+            if (!addAttachmentResult.Success)
                 return new AddScoreAttachmentResponse { Success = false, Message = "AddAttachment Failed" };
-            return new AddScoreAttachmentResponse { Success = true, ScoreAttachment = GetScoreAttachment(addAttachment.ReturnValue) };
+            return new AddScoreAttachmentResponse { Success = true, ScoreAttachment = GetScoreAttachment(addAttachmentResult.ReturnValue) };
 
         }
 
@@ -105,9 +105,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new DeleteScoreAttachmentResponse { Success = false, Message = "Unknown User." };
-            var attachment = DeleteAttachmentAndAttachmentLink(request.ScoreAttachmentId, user.ReturnValue);
-            if (!attachment.Success)
-                return new DeleteScoreAttachmentResponse { Success = false, Message = attachment.Message };
+            var deleteAttachmentResult = DeleteAttachmentAndAttachmentLink(request.ScoreAttachmentId, user.ReturnValue);
+            if (!deleteAttachmentResult.Success)
+                return new DeleteScoreAttachmentResponse { Success = false, Message = deleteAttachmentResult.Message };
             return new DeleteScoreAttachmentResponse { Success = true };
 
         }
@@ -118,9 +118,9 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new DeleteScoreAttachmentsResponse { Success = false, Message = "Unknown User." };
-            var attachment = DeleteAllAttachments(request.ScoreId, user.ReturnValue);
-            if (!attachment.Success)
-                return new DeleteScoreAttachmentsResponse { Success = false, Message = attachment.Message };
+            var deleteAttachmentsResult = DeleteAllAttachments(request.ScoreId, user.ReturnValue);
+            if (!deleteAttachmentsResult.Success)
+                return new DeleteScoreAttachmentsResponse { Success = false, Message = deleteAttachmentsResult.Message };
             return new DeleteScoreAttachmentsResponse { Success = true };
         }
 
@@ -135,14 +135,14 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             // The callback receives the attachment first and the link second: the name lives on
             // the attachment, the note on the link, so swapping them would write to the wrong
             // record.
-            var attachment = UpdateAttachmentAndAttachmentLink(request.ScoreAttachment.ScoreAttachmentId, user.ReturnValue, (a, b) =>
+            var updateAttachmentResult = UpdateAttachmentAndAttachmentLink(request.ScoreAttachment.ScoreAttachmentId, user.ReturnValue, (attachment, attachmentLink) =>
             {
-                a.AttachmentName = request.ScoreAttachment.Name;
-                b.Note = request.ScoreAttachment.Note;
+                attachment.AttachmentName = request.ScoreAttachment.Name;
+                attachmentLink.Note = request.ScoreAttachment.Note;
             });
-            if (!attachment.Success)
-                return new UpdateScoreAttachmentResponse { Success = false, Message = attachment.Message };
-            return new UpdateScoreAttachmentResponse { Success = true, ScoreAttachment = GetScoreAttachment(attachment.ReturnValue), };
+            if (!updateAttachmentResult.Success)
+                return new UpdateScoreAttachmentResponse { Success = false, Message = updateAttachmentResult.Message };
+            return new UpdateScoreAttachmentResponse { Success = true, ScoreAttachment = GetScoreAttachment(updateAttachmentResult.ReturnValue), };
 
         }
 
@@ -153,10 +153,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             var user = GetAuthenticatedUser();
             if (!user.Success)
                 return new UpdateScoreAttachmentDataResponse { Success = false, Message = "Unknown User." };
-            var attachment = UpdateAttachmentData(request.ScoreAttachmentId, user.ReturnValue, request.FileName, request.Stream);
-            if (!attachment.Success)
-                return new UpdateScoreAttachmentDataResponse { Success = false, Message = attachment.Message };
-            return new UpdateScoreAttachmentDataResponse { Success = true, ScoreAttachment = GetScoreAttachment(attachment.ReturnValue), };
+            var updateAttachmentDataResult = UpdateAttachmentData(request.ScoreAttachmentId, user.ReturnValue, request.FileName, request.Stream);
+            if (!updateAttachmentDataResult.Success)
+                return new UpdateScoreAttachmentDataResponse { Success = false, Message = updateAttachmentDataResult.Message };
+            return new UpdateScoreAttachmentDataResponse { Success = true, ScoreAttachment = GetScoreAttachment(updateAttachmentDataResult.ReturnValue), };
 
         }
 
@@ -170,10 +170,10 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 return new HasScoreAttachmentsResponse { Success = false, Message = "Unknown User." };
             // Unlike the other operations, the user is not passed on here; it is only checked for
             // sign-in, so any signed-in user can ask whether a score has attachments.
-            var hasAttachments = AttachmentParentHasAttachments(request.ScoreId);
-            if (!hasAttachments.Success)
-                return new HasScoreAttachmentsResponse { Success = false, Message = hasAttachments.Message };
-            return new HasScoreAttachmentsResponse { Success = true, HasAttachments = hasAttachments.ReturnValue };
+            var hasAttachmentsResult = AttachmentParentHasAttachments(request.ScoreId);
+            if (!hasAttachmentsResult.Success)
+                return new HasScoreAttachmentsResponse { Success = false, Message = hasAttachmentsResult.Message };
+            return new HasScoreAttachmentsResponse { Success = true, HasAttachments = hasAttachmentsResult.ReturnValue };
 
         }
 

@@ -48,12 +48,12 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         return new GetStageAttachmentResponse { Success = false, Message = "Unknown User." };
       }
 
-      var attachment = GetAttachmentAndAttachmentLink(request.StageAttachmentId, userResult.ReturnValue);
-      if (!attachment.Success)
+      var getAttachmentResult = GetAttachmentAndAttachmentLink(request.StageAttachmentId, userResult.ReturnValue);
+      if (!getAttachmentResult.Success)
       {
-	      return new GetStageAttachmentResponse { Success = false, Message = attachment.Message };
+	      return new GetStageAttachmentResponse { Success = false, Message = getAttachmentResult.Message };
       }
-      return new GetStageAttachmentResponse { StageAttachment = GetStageAttachment(attachment.ReturnValue), Success = true };
+      return new GetStageAttachmentResponse { StageAttachment = GetStageAttachment(getAttachmentResult.ReturnValue), Success = true };
     }
 
     public GetStageAttachmentsResponse GetStageAttachments(
@@ -66,12 +66,12 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         return new GetStageAttachmentsResponse { Success = false, Message = "Unknown User." };
       }
 
-      var attachments = GetParentsAttachmentsAndAttachmentLinks(request.StageId, userResult.ReturnValue);
-      if (!attachments.Success)
+      var getAttachmentsResult = GetParentsAttachmentsAndAttachmentLinks(request.StageId, userResult.ReturnValue);
+      if (!getAttachmentsResult.Success)
       {
-	      return new GetStageAttachmentsResponse { Success = false, Message = attachments.Message };
+	      return new GetStageAttachmentsResponse { Success = false, Message = getAttachmentsResult.Message };
       }
-      return new GetStageAttachmentsResponse { StageAttachments = attachments.ReturnValue.Select(GetStageAttachment).ToArray(), Success = true };
+      return new GetStageAttachmentsResponse { StageAttachments = getAttachmentsResult.ReturnValue.Select(GetStageAttachment).ToArray(), Success = true };
     }
 
     public GetStageAttachmentDataResponse GetStageAttachmentData(
@@ -84,12 +84,12 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         return new GetStageAttachmentDataResponse { Success = false, Message = "Unknown User.", Stream = new MemoryStream() };
       }
 
-      var attachment = GetAttachmentData(request.StageAttachmentId, userResult.ReturnValue, request.RangeFrom, request.RangeTo);
-      if (!attachment.Success)
+      var getAttachmentDataResult = GetAttachmentData(request.StageAttachmentId, userResult.ReturnValue, request.RangeFrom, request.RangeTo);
+      if (!getAttachmentDataResult.Success)
       {
-	      return new GetStageAttachmentDataResponse { Success = false, Message = attachment.Message, Stream = new MemoryStream() };
+	      return new GetStageAttachmentDataResponse { Success = false, Message = getAttachmentDataResult.Message, Stream = new MemoryStream() };
       }
-      return new GetStageAttachmentDataResponse {Success = true,  Stream = attachment.ReturnValue };
+      return new GetStageAttachmentDataResponse {Success = true,  Stream = getAttachmentDataResult.ReturnValue };
     }
 
     public AddStageAttachmentResponse AddStageAttachment(
@@ -102,12 +102,12 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 				return new AddStageAttachmentResponse { Success = false, Message = "Unknown User." };
 			}
 
-			var attachment = AddAttachmentAndAttachmentLink(request.StageId, userResult.ReturnValue, request.FileName, request.Stream);
-			if (!attachment.Success)
+			var addAttachmentResult = AddAttachmentAndAttachmentLink(request.StageId, userResult.ReturnValue, request.FileName, request.Stream);
+			if (!addAttachmentResult.Success)
 			{
 				return new AddStageAttachmentResponse { Success = false, Message = "AddAttachment Failed" };
 			}
-			return new AddStageAttachmentResponse {Success = true, StageAttachment = GetStageAttachment(attachment.ReturnValue)};
+			return new AddStageAttachmentResponse {Success = true, StageAttachment = GetStageAttachment(addAttachmentResult.ReturnValue)};
 		}
 
     public DeleteStageAttachmentResponse DeleteStageAttachment(
@@ -177,23 +177,23 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 		    return new HasStageAttachmentsResponse { Success = false, Message = "Unknown User." };
 	    }
 
-	    var attachment = AttachmentParentHasAttachments(request.StageId);
-	    if (!attachment.Success)
+	    var hasAttachmentsResult = AttachmentParentHasAttachments(request.StageId);
+	    if (!hasAttachmentsResult.Success)
 	    {
-		    return new HasStageAttachmentsResponse { Success = false, Message = attachment.Message };
+		    return new HasStageAttachmentsResponse { Success = false, Message = hasAttachmentsResult.Message };
 	    }
-	    return new HasStageAttachmentsResponse { Success = true, HasAttachments = attachment.ReturnValue };
+	    return new HasStageAttachmentsResponse { Success = true, HasAttachments = hasAttachmentsResult.ReturnValue };
     }
 
     protected override string AttachmentStorageCategory => "StageAttachments";
 
     protected override ts_DataLocationAttachment CreateNewAttachmentLink(ts_DataLocation attachmentParent, int attachmentId, int? attachmentOwnerId)
       {
-			var pt = Jalbeno.DataClasses.Global.ts_evt.DataCache.GetDataNew<ts_DataLocationAttachment_C, ts_DataLocationAttachment>();
-	      pt.AttachmentId = attachmentId;
-	      pt.Note = null;
-	      pt.LocationId = attachmentParent.LocationId;
-	      return pt;
+			var attachmentLink = Jalbeno.DataClasses.Global.ts_evt.DataCache.GetDataNew<ts_DataLocationAttachment_C, ts_DataLocationAttachment>();
+	      attachmentLink.AttachmentId = attachmentId;
+	      attachmentLink.Note = null;
+	      attachmentLink.LocationId = attachmentParent.LocationId;
+	      return attachmentLink;
       }
 
     protected override OperationResult CanReadAttachmentLinks(ts_DataLocation attachmentParent, ts_DataUser user)
@@ -204,8 +204,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
     [CanBeNull]
     protected override ts_DataLocation GetAttachmentParent(ts_DataLocationAttachment attachmentLink)
     {
-			var result = new ts_DataLocation_C(ts_evt.aktConnection, attachmentLink.LocationId).FirstOrDefault();
-	    return result;
+	    return new ts_DataLocation_C(ts_evt.aktConnection, attachmentLink.LocationId).FirstOrDefault();
     }
 
     protected override OperationResult CanWriteAttachmentLinks(ts_DataLocation attachmentParent, ts_DataUser user, int? newAttachmentLinkOwnerId)
@@ -220,20 +219,17 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
     protected override ts_DataLocation GetAttachmentParent(int attachmentParentId)
     {
-			var result = ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataLocation_C, ts_DataLocation>(attachmentParentId);
-	    return result;
+	    return ts_evt.DataCache.GetDataByPrimaryKeyOrDefault<ts_DataLocation_C, ts_DataLocation>(attachmentParentId);
     }
 
     protected override IEnumerable<ts_DataLocation> GetAttachmentParents(int[] attachmentParentIds)
     {
-	    var result = ts_evt.DataCache.GetDataByPrimaryKeys<ts_DataLocation_C, ts_DataLocation>(attachmentParentIds);
-	    return result;
+	    return ts_evt.DataCache.GetDataByPrimaryKeys<ts_DataLocation_C, ts_DataLocation>(attachmentParentIds);
     }
 
     protected override IEnumerable<ts_DataLocationAttachment> GetAttachmentLinks(ts_DataLocation attachmentParent, ts_DataUser user)
     {
-			var result = new ts_DataLocationAttachment_C(ts_evt.aktConnection, attachmentParent);
-	    return result;
+	    return new ts_DataLocationAttachment_C(ts_evt.aktConnection, attachmentParent);
     }
 
     private static StageAttachment GetStageAttachment((ts_DataLocationAttachment attachmentLink, ts_DataAttachment attachment) tuple)
@@ -241,18 +237,18 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 	    return GetStageAttachment(tuple.attachmentLink, tuple.attachment);
     }
 
-    private static StageAttachment GetStageAttachment(ts_DataLocationAttachment StageAttachment, ts_DataAttachment attachment)
+    private static StageAttachment GetStageAttachment(ts_DataLocationAttachment locationAttachment, ts_DataAttachment attachment)
     {
       return new StageAttachment
       {
-        StageId = StageAttachment.LocationId,
+        StageId = locationAttachment.LocationId,
         Name = attachment.AttachmentName,
-        StageAttachmentId = StageAttachment.StageAttachmentId,
-        CreatedOn = ts_DateTime.Min(attachment.CreateAt, StageAttachment.CreateAt),
-        LastModifiedOn = ts_DateTime.Max(attachment.LastModified, StageAttachment.LastModified),
+        StageAttachmentId = locationAttachment.StageAttachmentId,
+        CreatedOn = ts_DateTime.Min(attachment.CreateAt, locationAttachment.CreateAt),
+        LastModifiedOn = ts_DateTime.Max(attachment.LastModified, locationAttachment.LastModified),
         FileLength = attachment.FileLength,
-        Note = StageAttachment.Note,
-        Sort = StageAttachment.Sort,
+        Note = locationAttachment.Note,
+        Sort = locationAttachment.Sort,
         OriginalFileName = attachment.OriginalFileName
       };
     }

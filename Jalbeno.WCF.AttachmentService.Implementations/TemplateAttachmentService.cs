@@ -413,8 +413,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             ts_DataUser user,
             int? newAttachmentLinkOwnerId)
         {
-            var response = OperationResult.Succeeded();
-            return response;
+            return OperationResult.Succeeded();
         }
 
         /// <summary>

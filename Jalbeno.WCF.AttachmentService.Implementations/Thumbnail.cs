@@ -44,7 +44,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
 
         public Image GetThumbnail(Image imgFullSize, int nWidth, int nHeight)
         {
-            // the image may contain orientatikn exif data.
+            // the image may contain orientation exif data.
             // need to correct the image before using it.
             ImageTools.ExifRotate(imgFullSize);
 

@@ -108,13 +108,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 };
             }
 
-            var getAttachmentResult = GetAttachmentData(request.TourAttachmentId, authenticatedUserResult.ReturnValue, request.RangeFrom, request.RangeTo);
-            if (!getAttachmentResult.Success)
+            var getAttachmentDataResult = GetAttachmentData(request.TourAttachmentId, authenticatedUserResult.ReturnValue, request.RangeFrom, request.RangeTo);
+            if (!getAttachmentDataResult.Success)
             {
                 return new GetTourAttachmentDataResponse
                 {
                     Success = false,
-                    Message = getAttachmentResult.Message,
+                    Message = getAttachmentDataResult.Message,
                     Stream = new MemoryStream()
                 };
             }
@@ -122,7 +122,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             return new GetTourAttachmentDataResponse
             {
                 Success = true,
-                Stream = getAttachmentResult.ReturnValue
+                Stream = getAttachmentDataResult.ReturnValue
             };
         }
 
@@ -264,20 +264,20 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 };
             }
 
-            var getAttachmentResult = AttachmentParentHasAttachments(request.TourId);
-            if (!getAttachmentResult.Success)
+            var hasAttachmentsResult = AttachmentParentHasAttachments(request.TourId);
+            if (!hasAttachmentsResult.Success)
             {
                 return new HasTourAttachmentsResponse
                 {
                     Success = false,
-                    Message = getAttachmentResult.Message
+                    Message = hasAttachmentsResult.Message
                 };
             }
 
             return new HasTourAttachmentsResponse
             {
                 Success = true,
-                HasAttachments = getAttachmentResult.ReturnValue
+                HasAttachments = hasAttachmentsResult.ReturnValue
             };
         }
 

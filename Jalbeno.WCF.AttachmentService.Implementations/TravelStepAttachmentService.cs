@@ -86,12 +86,8 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
                 return new GetTravelStepAttachmentsResponse { Success = false, Message = getResult.Message };
             }
 
-            // The cast selects the tuple overload of GetTravelStepAttachment, since the method
-            // group alone matches two overloads.
             var travelStepAttachments =
-                getResult.ReturnValue.Select((Func<
-                    ValueTuple<ts_DataTravelStepAttachment, ts_DataAttachment>,
-                    TravelStepAttachment>)GetTravelStepAttachment).ToArray();
+                getResult.ReturnValue.Select(GetTravelStepAttachment).ToArray();
             return new GetTravelStepAttachmentsResponse { TravelStepAttachments = travelStepAttachments, Success = true };
         }
 
@@ -353,7 +349,7 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         }
 
         private static TravelStepAttachment GetTravelStepAttachment(
-            ts_DataTravelStepAttachment TravelStepAttachment,
+            ts_DataTravelStepAttachment travelStepAttachment,
             ts_DataAttachment attachment)
         {
             // A link row and its attachment row can be written at different times, so the
@@ -361,13 +357,13 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
             // later.
             return new TravelStepAttachment
             {
-                TravelStepId = TravelStepAttachment.TravelStepId,
+                TravelStepId = travelStepAttachment.TravelStepId,
                 Name = attachment.AttachmentName,
-                TravelStepAttachmentId = TravelStepAttachment.TravelStepAttachmentsId,
-                CreatedOn = ts_DateTime.Min(attachment.CreateAt, TravelStepAttachment.CreateAt),
-                LastModifiedOn = ts_DateTime.Max(attachment.LastModified, TravelStepAttachment.LastModified),
+                TravelStepAttachmentId = travelStepAttachment.TravelStepAttachmentsId,
+                CreatedOn = ts_DateTime.Min(attachment.CreateAt, travelStepAttachment.CreateAt),
+                LastModifiedOn = ts_DateTime.Max(attachment.LastModified, travelStepAttachment.LastModified),
                 FileLength = attachment.FileLength,
-                Note = TravelStepAttachment.Note,
+                Note = travelStepAttachment.Note,
                 OriginalFileName = attachment.OriginalFileName,
             };
         }
