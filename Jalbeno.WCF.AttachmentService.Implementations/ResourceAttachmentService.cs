@@ -130,7 +130,6 @@ namespace Jalbeno.WCF.AttachmentService.Implementations
         public GetResourceAttachmentResponse GetResourceAttachment(GetResourceAttachmentRequest request)
         {
             // Called at the start of every operation before any data access.
-            // DeleteResourceAttachments is the only operation that does not call it.
             Jalbenov4Utilities.Initialize();
 
             GetResourceAttachmentResponse result;
