@@ -9,7 +9,7 @@ using Jalbeno.DataClasses.Connection;
 namespace Jalbeno.DataClasses
 {
     /// <summary>
-    /// Marks the primary key of a data class when it is not named after the class (ts_DataSeason: SeasonId).
+    /// Marks the primary key of a data class when it is not named after the class (ts_DataAZTypen: ShiftTypeId).
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class PrimaryKeyAttribute : Attribute

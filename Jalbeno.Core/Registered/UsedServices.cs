@@ -1,5 +1,5 @@
-// Services that Jalbenov4Utilities registers and the services resolve. Each part fills in the members it
-// calls.
+// Services that Jalbenov4Utilities registers and the services resolve, with only the members the services
+// call.
 
 namespace Jalbeno.Core.Settings
 {
